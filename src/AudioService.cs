@@ -2,6 +2,7 @@
  * Resolves clips by name through the injected AudioLoader, and plays one-shot clips at the main
  * camera only when the clip is non-null and sounds are enabled.
  */
+using System;
 using UniRx;
 using UnityEngine;
 using Zenject;

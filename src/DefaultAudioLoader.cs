@@ -5,6 +5,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
+using System;
 using UniRx;
 
 [System.Serializable]

@@ -19,7 +19,7 @@ public class FriendFarmerManager : MonoBehaviour {
     public Animator BoatAnimator;
     public Animator CharacterAnimator;
 
-    ReactiveCollection<UniRx.Tuple<string, string>> m_queue = new ReactiveCollection<UniRx.Tuple<string, string>>();
+    ReactiveCollection<Tuple<string, string>> m_queue = new ReactiveCollection<Tuple<string, string>>();
     ReactiveProperty<bool> m_friendInWorld = new ReactiveProperty<bool>(false);
     System.Collections.Generic.Dictionary<string, FriendPanelItem> m_menuItems = new System.Collections.Generic.Dictionary<string, FriendPanelItem>();
 
@@ -36,7 +36,7 @@ public class FriendFarmerManager : MonoBehaviour {
             PlotManager pm = plot.Value.GetComponent<PlotManager>();
             MakeFriendFarmerPanelObject(plot.Key, pm);
             pm.State.FriendFarmers.ObserveCountChanged().Where(count => count > 0).SelectMany(_ => pm.State.FriendFarmers).Where(s => game.Player.FriendFarmers.ContainsKey(s)).Subscribe(s => {
-                m_queue.Insert(0, new UniRx.Tuple<string, string>(s, pm.Data.Name));
+                m_queue.Insert(0, new Tuple<string, string>(s, pm.Data.Name));
             }).AddTo(this);
 
         }

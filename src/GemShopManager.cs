@@ -1,5 +1,5 @@
 using System;
-using TSVParser;
+using static TSVParser;
 using System.Collections.Generic;
 using System.Linq;
 using Big;

@@ -115,7 +115,7 @@ public class NotificationService : IInitializable
             }
             if (FBService.GetFriendsPlayingGame() != null)
             {
-                foreach (var f in FBService.GetFriendsPlayingGame())
+                foreach (Dictionary<string, object> f in FBService.GetFriendsPlayingGame())
                 {
                     if (f.ContainsKey("first_name"))
                     {

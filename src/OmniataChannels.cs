@@ -1,4 +1,5 @@
 using Zenject;
+using System;
 using UniRx;
 using UnityEngine;
 using OmniataSDK;

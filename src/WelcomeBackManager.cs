@@ -6,6 +6,7 @@
  * close button.
  */
 using System.Linq;
+using System;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

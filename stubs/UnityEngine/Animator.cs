@@ -1,0 +1,57 @@
+// Stand-in for Unity's engine API: Animator with a current state and a transition table set by the host (standing in for controller and clip assets).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public struct AnimatorStateInfo
+    {
+        internal int hash;
+        public int fullPathHash { get { return hash; } }
+    }
+
+    public class Animator : Behaviour
+    {
+        class Transition { public string from, to, message; }
+
+        List<Transition> transitions = new List<Transition>();
+        string state = "";
+
+        public float speed { get; set; } = 1f;
+
+        // When SetTrigger(triggerOrState) or Play(triggerOrState) is called: the state becomes toState
+        // (Play: the played state when toState is null); a message is sent on the next frame to the object's components.
+        public void AddTransition(string triggerOrState, string toState, string message = null)
+        {
+            transitions.Add(new Transition { from = triggerOrState, to = toState, message = message });
+        }
+
+        public void SetTrigger(string name) { Follow(name, null); }
+        public void ResetTrigger(string name) { }
+        public void Play(string stateName) { Follow(stateName, stateName); }
+        public void Play(string stateName, int layer) { Play(stateName); }
+        public void Play(string stateName, int layer, float normalizedTime) { Play(stateName); }
+
+        void Follow(string name, string played)
+        {
+            Transition t = transitions.Find(x => x.from == name);
+            if (t == null) { if (played != null) state = played; return; }
+            state = t.to ?? played ?? state;
+            if (t.message != null) EngineHost.animationEvents.Add(new KeyValuePair<Animator, string>(this, t.message));
+        }
+
+        // A state's full path: "Base Layer.<name>" unless the name has its layer already.
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            AnimatorStateInfo info = new AnimatorStateInfo();
+            info.hash = StringToHash(state.Contains(".") ? state : "Base Layer." + state);
+            return info;
+        }
+
+        public static int StringToHash(string name)
+        {
+            uint h = 2166136261;
+            foreach (char c in name) { h ^= c; h *= 16777619; }
+            return (int)h;
+        }
+    }
+}
