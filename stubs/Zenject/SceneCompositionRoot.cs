@@ -9,6 +9,8 @@ namespace Zenject
 
 		private DiContainer container;
 
+		public DiContainer Container { get { return container; } }
+
 		void Awake()
 		{
 			container = new DiContainer();
