@@ -27,7 +27,7 @@ public static class Scenes
     public static void MainScene()
     {
         Root(typeof(DependencyInstaller));
-        Obj("Main Camera", (Transform)null, typeof(Camera)).tag = "MainCamera";
+        Obj("Main Camera", (Transform)null, typeof(Camera), typeof(FPSGraphC)).tag = "MainCamera";
         Obj("UI Camera", (Transform)null, typeof(Camera));
         Obj("GameManager", (Transform)null, typeof(GameManager));
         GameObject farm = Obj("Farm", (Transform)null);
@@ -39,7 +39,8 @@ public static class Scenes
         GameObject tractor = Obj("tractor", (Transform)null, typeof(Animator), typeof(TractorAnimator));
         tractor.GetComponent<Animator>().AddTransition("TractorSeedEntry", "Base Layer.TractorSeedEntry", "AnimationStartEvent");
         tractor.GetComponent<TractorAnimator>().CollectParticles = Prefabs.Slerp;
-        Obj("HarvestManager", (Transform)null, typeof(HarvestManager)).GetComponent<HarvestManager>().TractorAnimator = tractor.GetComponent<Animator>();
+        HarvestManager harvest = Obj("HarvestManager", (Transform)null, typeof(HarvestManager)).GetComponent<HarvestManager>();
+        harvest.TractorAnimator = tractor.GetComponent<Animator>();
         GachaBoxManager gacha = Obj("GachaBoxManager", (Transform)null, typeof(GachaBoxManager)).GetComponent<GachaBoxManager>();
         gacha.CardPrefab = Prefabs.Card;
         gacha.ShoeBoxSlerp = Prefabs.Slerp;
@@ -61,7 +62,7 @@ public static class Scenes
         GameObject pools = Obj("objectPools", hud);
         foreach (string pool in new[] { "coins", "harvestParticles", "shoeBoxAnim", "shoeBoxCollectables" }) Obj(pool, pools);
         ui.menus = Obj("menus", hud);
-        Obj("seedPurchaseConfirmation", ui.menus, typeof(DangerousSeedsPopupMgr));
+        ui.SeedsWarningPopup = Obj("seedPurchaseConfirmation", ui.menus, typeof(DangerousSeedsPopupMgr));
         ui.m_debugMenu = Obj("debugMenu", ui.menus, typeof(DebugMenuManager));
         Dropdown languages = Obj("LanguageDropdown", ui.m_debugMenu, typeof(Dropdown)).GetComponent<Dropdown>();
         foreach (string language in new[] { "English", "German", "Default" }) languages.options.Add(new Dropdown.OptionData(language));
@@ -97,6 +98,16 @@ public static class Scenes
         Obj("SettingsMenuManager", (Transform)null, typeof(SettingsMenuManager));
         Obj("FacebookManager", (Transform)null, typeof(FacebookManager), typeof(OpenFacebook));
         Fill(EngineHost.SceneRoots());
+        // Popups the game opens only with SetActive(true) are closed in the scene.
+        foreach (GameObject popup in new[] { ui.adSkipped, ui.adFailed, ui.adNoInternet, ui.adNotAvailable, ui.m_sunEventSuccessfull, ui.NotEnoughGemsPopup, ui.ThanksPopup, ui.LoadingPopUp })
+            popup.SetActive(false);
+        foreach (GameObject hidden in new[] { ui.WelcomeBackPopup, harvest.HarvestDoneMenu, harvest.HarvestMenuButton, harvest.HarvestParticles, harvest.HarvestEventTexts, harvest.HarvestEndEventAnimation })
+            hidden.SetActive(false);
+        foreach (GameObject hidden in new[] { ui.GachaboxOpenSequence, ui.PayDayButton, ui.m_payDayPopup, ui.m_payDayImminentPopup, ui.m_payDaySuccesfullPopup })
+            hidden.SetActive(false);
+        EnableNotificationsManager asker = notifications.GetComponent<EnableNotificationsManager>();
+        foreach (GameObject hidden in new[] { ui.ReviewMenu, ui.moreGamesPopup, ui.AndroidQuitMenu, asker.AskForNotificationsPopup, asker.RainAdWatchedPopup })
+            hidden.SetActive(false);
     }
 
     // The scene's first object: the Zenject composition root (its first component) with the installer.

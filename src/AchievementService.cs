@@ -155,7 +155,7 @@ public class AchievementService : IInitializable
 
         game.Player.UnlockedAchievementIDs
             .ObserveCountChanged()
-            .Where(count => count > 1)
+            .Where(count => count > 0)
             .Select(count => game.Player.UnlockedAchievementIDs[count - 1])
             .Do(id =>
                 Debuggable.debug(this, "Unlocked achievement: " + id))

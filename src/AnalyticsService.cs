@@ -196,7 +196,7 @@ public class AnalyticsService : IInitializable
 
 		game.Player.UnlockedAchievementIDs
 			.ObserveCountChanged()
-			.Where( count => count > 1 )
+			.Where( count => count > 0 )
 			.Select( count => game.Player.UnlockedAchievementIDs[count-1] )
 			.Subscribe( id => { trackEvent("Achievement_Unlocked", new Dictionary<string, string>(){{ "Achievement_Name", id.ToString() }}); } ).AddTo(root);
 

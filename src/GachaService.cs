@@ -54,7 +54,7 @@ class GachaService {
 	void Init() {
 		foreach(KeyValuePair<string, PlotData> plotData in g.PlotData.NameToData) {
 			int min = this.PlotRandomizer.Count > 0 ? this.PlotRandomizer.Last().Item1.Maximum + 1 : 1;
-		    int max = min + RarityToWeight(plotData.Value.Rarity);
+		    int max = min + RarityToWeight(plotData.Value.Rarity) - 1;
 			Range<int> range = new Range<int>() { Minimum = min, Maximum = max};
 			PlotRandomizer.Add(new Tuple<Range<int>, string>(range, plotData.Key));
 		}

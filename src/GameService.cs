@@ -504,6 +504,7 @@ public class GameService : IInitializable {
 
     public void ClaimSunEventFunds () {
        GainFunds (SunEventProfit, CurrencyType.coin);
+       SunEventProfit = 0;
     }
 
     public void BuyCashUpgrade (UpgradeItem item, PlotManager plot) {

@@ -96,10 +96,6 @@ public class PlotManager : UIBehaviour {
 			game.UnlockedPlots.Add(this);
 		}
 
-		if(State.Farmer.Value) {
-			game.FarmerCount.Value++;
-		}
-
 		if(State.ProductionAmount.Value < game.LowestPlanted.Value) {
 			game.LowestPlanted.Value = State.ProductionAmount.Value;
 		}

@@ -36,7 +36,7 @@ namespace UnityEngine
 
         public static bool genuineCheckAvailable { get { return false; } }
         public static bool genuine { get { return true; } }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork; // tests may set NotReachable
         public static int targetFrameRate { get; set; } = -1;
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
         public static string loadedLevelName { get; internal set; } = "";

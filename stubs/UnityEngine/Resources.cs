@@ -17,7 +17,7 @@ namespace UnityEngine
         public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 
-        // A registered asset; else Resources/<path>.txt as a TextAsset; else a blank asset of the asked type
+        // A registered asset; else Resources/<path>.txt as a TextAsset (null when there is none); else a blank asset of the asked type
         // (a blank prefab GameObject when no type is given), the same object on every call.
         public static Object Load(string path, System.Type type)
         {
@@ -28,6 +28,8 @@ namespace UnityEngine
             string file = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources", path + ".txt");
             if (type.IsAssignableFrom(typeof(TextAsset)) && System.IO.File.Exists(file))
                 asset = new TextAsset(System.IO.File.ReadAllText(file));
+            else if (type == typeof(TextAsset))
+                return null; // a missing text is no art: null, as Unity answers
             else if (type == typeof(Object) || type == typeof(GameObject))
                 asset = EngineHost.NewPrefab(path.Substring(path.LastIndexOf('/') + 1));
             else

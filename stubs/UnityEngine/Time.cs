@@ -11,6 +11,7 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float timeScale { get; set; } = 1f;
+        const float maximumDeltaTime = 1f / 3; // Unity's default: a long frame (a scene load) counts at most this much
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
         public static float timeSinceLevelLoad { get { return time - levelStart; } }
@@ -20,7 +21,7 @@ namespace UnityEngine
             double now = clock.Elapsed.TotalSeconds;
             unscaledDeltaTime = (float)(now - lastReal);
             lastReal = now;
-            deltaTime = unscaledDeltaTime * timeScale;
+            deltaTime = System.Math.Min(unscaledDeltaTime, maximumDeltaTime) * timeScale;
             time += deltaTime;
             frameCount++;
         }
