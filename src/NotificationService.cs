@@ -151,7 +151,7 @@ public class NotificationService : IInitializable
                 statsProduced += goldToBeGained;
                 
                 var lockedPlots = game.Plots.Where(l => l.Value.GetComponent<PlotManager>().State.Locked.Value
-                                                        && l.Value.GetComponent<PlotManager>().StackPrice.Value < goldAvailable);
+                                                        && l.Value.GetComponent<PlotManager>().Data.Economy.IngredientUnlockPrice < goldAvailable);
                 numberOfPlotsCanUnlock = lockedPlots.Count();
 
                 var lockedUpgrades = game.CashUpgrades.levels

@@ -101,20 +101,11 @@ public class HarvestTests
         return dir;
     }
 
-    // As Play.Start, but the open welcome-back popup hides the farm (UIManager: Farm shown while no menu is open).
-    static void StartWithWelcomeBack(string dir)
-    {
-        GameHost.Boot(dir);
-        for (int i = 0; i < 600 && GameHost.Find("Plot_Carrots") == null; i++) GameHost.Frame();
-        GameHost.Frames(0.5f);
-    }
-
     [Fact]
     public void OfflineTimeFromASaveAndAfterPauseAdvancesFarmerPlotsAndWelcomesBack()
     {
         // 567 s away, 297 s of them with rain: 10 rounds plus 5 rain rounds (RainBonusX 2).
-        int logStart = Play.Log.Length;
-        StartWithWelcomeBack(WriteSave(567, 297));
+        Play.Start(WriteSave(567, 297), false);
         GameService game = Play.Get<GameService>();
         PlotManager straw = Plot("Strawberries");
         Assert.Equal(54f, straw.IngredientReadyTime.Value);
@@ -143,7 +134,7 @@ public class HarvestTests
         Assert.Equal(46f, straw.State.AccumulatedCrop.Value);
         Assert.Equal(session + 1, game.Player.SessionNumber.Value);
         Assert.True(ui.WelcomeBackPopup.activeSelf);
-        Assert.DoesNotContain("Exception", Play.Log.Substring(logStart));
+        Assert.Empty(Play.Exceptions);
     }
 
     [Fact]

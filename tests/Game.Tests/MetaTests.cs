@@ -92,7 +92,7 @@ public class MetaTests
         Notification rain = AndroidNotifications.Scheduled.Last();
         Assert.Equal(TimeSpan.FromSeconds(570), rain.delay);
         Assert.Equal("The rain is over. Time to check your farm!", rain.body);
-        string[] fitting = new[] { "Your crops miss you!", "2K coins are waiting on your farm", "You can unlock 3 new fields",
+        string[] fitting = new[] { "Your crops miss you!", "2K coins are waiting on your farm", "You can unlock 2 new fields", // Carrots (0) and Pigs (720); Cows costs 6000
             "2 upgrades are ready to buy", "You can now buy Carrots farmer" }.Concat(idle).ToArray();
         Assert.All(AndroidNotifications.Scheduled.Take(11), n => Assert.Contains(n.body, fitting));
 

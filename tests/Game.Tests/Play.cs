@@ -29,7 +29,7 @@ public static class Play
         dir = dir ?? NewDataDir();
         log.GetStringBuilder().Clear();
         GameHost.Boot(dir);
-        for (int i = 0; i < 600 && GameObject.Find("Plot_Carrots") == null; i++) GameHost.Frame();
+        for (int i = 0; i < 600 && GameHost.Find("Plot_Carrots") == null; i++) GameHost.Frame();
         GameHost.Frames(0.5f);
         if (skipTutorial) Cmd("call TutorialManager TutorialManager.SkipTutorial", "wait 0.2");
         return dir;
