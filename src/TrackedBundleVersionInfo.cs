@@ -1,10 +1,8 @@
-// One released bundle version and its release number (see TrackedBundleVersion).
+// One released bundle version (see TrackedBundleVersion).
 public class TrackedBundleVersionInfo {
     public readonly string version;
-    public readonly int index;
 
     public TrackedBundleVersionInfo(string version, int index) {
         this.version = version;
-        this.index = index;
     }
 }

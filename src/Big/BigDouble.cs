@@ -7,7 +7,7 @@ using System;
 using System.Globalization;
 
 namespace Big {
-  public class BigDouble : IComparable<BigDouble>, IComparable, IEquatable<BigDouble> {
+  public class BigDouble : IComparable<BigDouble>, IEquatable<BigDouble> {
     public double numerator;
     public long exponent;
 
@@ -131,10 +131,6 @@ namespace Big {
       if (sign != otherSign) return sign.CompareTo(otherSign);
       if (exponent != other.exponent) return sign * exponent.CompareTo(other.exponent);
       return numerator.CompareTo(other.numerator);
-    }
-
-    public int CompareTo(object obj) {
-      return CompareTo(obj as BigDouble);
     }
 
     public static bool operator <(BigDouble a, BigDouble b) {

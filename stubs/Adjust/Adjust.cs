@@ -11,14 +11,13 @@ namespace com.adjust.sdk
         internal readonly string eventToken;
         internal double? revenue;
         internal string currency;
-        internal string receipt;
         internal string transactionId;
 
         public AdjustEvent(string eventToken) { this.eventToken = eventToken; }
 
         public void setRevenue(double amount, string currency) { revenue = amount; this.currency = currency; }
 
-        public void setReceipt(string receipt, string transactionId) { this.receipt = receipt; this.transactionId = transactionId; }
+        public void setReceipt(string receipt, string transactionId) { this.transactionId = transactionId; }
     }
 
     public static class Adjust

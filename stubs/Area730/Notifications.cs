@@ -10,7 +10,6 @@ namespace Area730.Notifications
         public int id;
         public string title;
         public string body;
-        public string ticker;
         public TimeSpan delay;
     }
 
@@ -25,12 +24,12 @@ namespace Area730.Notifications
 
         public NotificationBuilder setSmallIcon(string icon) { return this; }
         public NotificationBuilder setLargeIcon(string icon) { return this; }
-        public NotificationBuilder setTicker(string ticker) { n.ticker = ticker; return this; }
+        public NotificationBuilder setTicker(string ticker) { return this; }
         public NotificationBuilder setDelay(TimeSpan delay) { n.delay = delay; return this; }
 
         public Notification build()
         {
-            return new Notification { id = n.id, title = n.title, body = n.body, ticker = n.ticker, delay = n.delay };
+            return new Notification { id = n.id, title = n.title, body = n.body, delay = n.delay };
         }
     }
 

@@ -2,7 +2,6 @@
 // CouchLib, ASUI, UnionAssets.FLE): one empty declaration each, so the `using` lines resolve.
 namespace P31 { internal class Unused { } }
 namespace DG.Tweening { internal class Unused { } }
-namespace CouchLib { internal class Unused { } }
 namespace CouchLib.Base { internal class Unused { } }
 namespace ASUI { internal class Unused { } }
 namespace UnionAssets.FLE { internal class Unused { } }

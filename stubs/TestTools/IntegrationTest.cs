@@ -6,8 +6,7 @@ public static class IntegrationTest
     [AttributeUsage(AttributeTargets.Class)]
     public class DynamicTestAttribute : Attribute
     {
-        public readonly string SceneName;
-        public DynamicTestAttribute(string sceneName) { SceneName = sceneName; }
+        public DynamicTestAttribute(string sceneName) { }
     }
 
     public static void Pass() { UnityEngine.Debug.Log("[IntegrationTest] Pass"); }

@@ -58,13 +58,8 @@ namespace UniRx
 
     public class WWWErrorException : Exception
     {
-        public WWW WWW { get; }
-        public string RawErrorMessage { get; }
-
         public WWWErrorException(WWW www) : base(www.error)
         {
-            WWW = www;
-            RawErrorMessage = www.error;
         }
     }
 

@@ -9,7 +9,6 @@ namespace UnityEngine
     public class AndroidJavaObject : System.IDisposable
     {
         protected readonly string className;
-        public AndroidJavaObject(string className, params object[] args) { this.className = className; }
         protected AndroidJavaObject(string className, bool isClass) { this.className = className; }
 
         protected System.Exception NotHere(string member)
@@ -18,10 +17,7 @@ namespace UnityEngine
         }
 
         public T Call<T>(string methodName, params object[] args) { throw NotHere(methodName); }
-        public void Call(string methodName, params object[] args) { throw NotHere(methodName); }
-        public T Get<T>(string fieldName) { throw NotHere(fieldName); }
         public T CallStatic<T>(string methodName, params object[] args) { throw NotHere(methodName); }
-        public void CallStatic(string methodName, params object[] args) { throw NotHere(methodName); }
         public T GetStatic<T>(string fieldName) { throw NotHere(fieldName); }
         public void Dispose() { }
     }

@@ -26,9 +26,7 @@ namespace UnityEngine
         }
 
         public void SetTrigger(string name) { Follow(name, null); }
-        public void ResetTrigger(string name) { }
         public void Play(string stateName) { Follow(stateName, stateName); }
-        public void Play(string stateName, int layer) { Play(stateName); }
         public void Play(string stateName, int layer, float normalizedTime) { Play(stateName); }
 
         void Follow(string name, string played)

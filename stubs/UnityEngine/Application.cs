@@ -39,7 +39,6 @@ namespace UnityEngine
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork; // tests may set NotReachable
         public static int targetFrameRate { get; set; } = -1;
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
-        public static string loadedLevelName { get; internal set; } = "";
 
         public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
 

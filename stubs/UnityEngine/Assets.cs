@@ -32,8 +32,6 @@ namespace UnityEngine
             return true;
         }
 
-        public void Apply() { }
-
         // A loaded PNG comes back as it was read; otherwise the texture's pixels are written as an RGBA PNG.
         public byte[] EncodeToPNG()
         {
@@ -129,13 +127,11 @@ namespace UnityEngine
         public Sprite() { }
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; } = 100f;
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f); }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit };
+            return new Sprite { texture = texture, rect = rect };
         }
     }
 

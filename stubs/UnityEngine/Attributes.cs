@@ -7,14 +7,12 @@ namespace UnityEngine
     [System.AttributeUsage(System.AttributeTargets.Field, AllowMultiple = true)]
     public class HeaderAttribute : System.Attribute
     {
-        public readonly string header;
-        public HeaderAttribute(string header) { this.header = header; }
+        public HeaderAttribute(string header) { }
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : System.Attribute
     {
-        public System.Type m_Type0;
-        public RequireComponent(System.Type requiredComponent) { m_Type0 = requiredComponent; }
+        public RequireComponent(System.Type requiredComponent) { }
     }
 }

@@ -4,7 +4,6 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         internal AudioClip() { }
-        public float length { get; internal set; }
     }
 
     public class AudioSource : Behaviour
@@ -13,7 +12,6 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public bool playOnAwake { get; set; } = true;
         public bool mute { get; set; }
-        public bool loop { get; set; }
         public float pitch { get; set; } = 1f;
         public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
         // Playing from Play() until Stop() (clip lengths are not known here).
@@ -32,6 +30,5 @@ namespace UnityEngine
     public class AudioListener : Behaviour
     {
         public static bool pause { get; set; }
-        public static float volume { get; set; } = 1f;
     }
 }

@@ -28,7 +28,6 @@ namespace UnityEngine
             GameObject g = new GameObject(src.objName);
             g.activeSelfValue = src.activeSelfValue;
             g.tag = src.tag;
-            g.layer = src.layer;
             map[src] = g;
 
             Transform st = src.tr;

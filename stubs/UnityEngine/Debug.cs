@@ -8,7 +8,6 @@ namespace UnityEngine
         public static void Log(object message) { System.Console.WriteLine(message == null ? "Null" : message.ToString()); }
         public static void LogWarning(object message) { Log("Warning: " + message); }
         public static void LogError(object message) { Log("Error: " + message); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
 
         // One line: the exception's type, message and innermost frame.
         public static void LogException(System.Exception exception)

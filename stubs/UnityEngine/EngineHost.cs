@@ -156,7 +156,6 @@ namespace UnityEngine
             foreach (Component c in components.ToArray())
                 if (!c.destroyed && c.go.IsLive && c.go.activeInHierarchy) AwakeAndEnable(c);
             Time.LevelLoaded();
-            Application.loadedLevelName = name;
         }
 
         // ---- activation and messages ----

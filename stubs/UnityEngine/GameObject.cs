@@ -24,7 +24,6 @@ namespace UnityEngine
         public Transform transform { get { return tr; } }
         public GameObject gameObject { get { return this; } }
         public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
 
         public bool activeSelf { get { return activeSelfValue; } }
         public bool activeInHierarchy

@@ -44,16 +44,7 @@ namespace UnityEngine
         }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original, null); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Cloner.Clone(original, parent); }
         public static Object Instantiate(Object original) { return Cloner.Clone(original, null); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            Object clone = Cloner.Clone(original, null);
-            Transform t = clone is Component ? ((Component)clone).transform : ((GameObject)clone).transform;
-            t.position = position;
-            t.rotation = rotation;
-            return clone;
-        }
     }
 
     public class Component : Object
@@ -68,11 +59,6 @@ namespace UnityEngine
         internal virtual bool IsEnabled { get { return true; } }
 
         public T GetComponent<T>() { return go.GetComponent<T>(); }
-        public Component GetComponent(System.Type type) { return go.GetComponent(type); }
-        public T[] GetComponents<T>() { return go.GetComponents<T>(); }
-        public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
-        public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
     }
 
     public class Behaviour : Component

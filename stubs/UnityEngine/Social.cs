@@ -27,15 +27,11 @@ namespace UnityEngine.SocialPlatforms
     {
         void Authenticate(System.Action<bool> callback);
         bool authenticated { get; }
-        string userName { get; }
-        string id { get; }
     }
 
     public interface IAchievement
     {
-        void ReportProgress(System.Action<bool> callback);
         string id { get; set; }
-        double percentCompleted { get; set; }
         bool completed { get; }
     }
 
@@ -55,8 +51,6 @@ namespace UnityEngine.SocialPlatforms
         class LocalUser : ILocalUser
         {
             public bool authenticated { get; private set; }
-            public string userName { get { return "Local User"; } }
-            public string id { get { return "0"; } }
             public void Authenticate(System.Action<bool> callback)
             {
                 authenticated = true;
@@ -70,7 +64,6 @@ namespace UnityEngine.SocialPlatforms
             public string id { get; set; }
             public double percentCompleted { get; set; }
             public bool completed { get { return percentCompleted >= 100.0; } }
-            public void ReportProgress(System.Action<bool> callback) { platform.ReportProgress(id, percentCompleted, callback); }
         }
 
         readonly LocalUser user = new LocalUser();

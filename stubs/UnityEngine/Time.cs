@@ -13,7 +13,6 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         const float maximumDeltaTime = 1f / 3; // Unity's default: a long frame (a scene load) counts at most this much
         public static int frameCount { get; private set; }
-        public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
         public static float timeSinceLevelLoad { get { return time - levelStart; } }
 
         internal static void Advance()

@@ -19,11 +19,9 @@ namespace UnityEngine
             set { local = parentT == null ? value : value - parentT.position; }
         }
         public Quaternion rotation { get { return rot; } set { rot = value; } }
-        public Quaternion localRotation { get { return rot; } set { rot = value; } }
         public Vector3 localScale { get { return scale; } set { scale = value; } }
 
         public Transform parent { get { return parentT; } set { SetParent(value, true); } }
-        public Transform root { get { Transform t = this; while (t.parentT != null) t = t.parentT; return t; } }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
 
@@ -49,15 +47,6 @@ namespace UnityEngine
             parentT.children.Remove(this);
             parentT.children.Add(this);
         }
-
-        public void SetAsFirstSibling()
-        {
-            if (parentT == null) return;
-            parentT.children.Remove(this);
-            parentT.children.Insert(0, this);
-        }
-
-        public int GetSiblingIndex() { return parentT == null ? 0 : parentT.children.IndexOf(this); }
 
         // Inactive children too; "a/b" walks down by name.
         public Transform Find(string name)
@@ -101,7 +90,6 @@ namespace UnityEngine
     {
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
         public Vector3 anchoredPosition3D { get { return localPosition; } set { localPosition = value; } }
 
         public Rect rect

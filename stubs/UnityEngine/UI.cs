@@ -7,7 +7,6 @@ namespace UnityEngine.UI
 {
     public abstract class Graphic : UIBehaviour
     {
-        public virtual Color color { get; set; } = Color.white;
         public virtual Material material { get; set; }
     }
 
@@ -23,8 +22,6 @@ namespace UnityEngine.UI
     public class Image : MaskableGraphic
     {
         public Sprite sprite { get; set; }
-        float m_FillAmount = 1f;
-        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
     }
 
     public class Selectable : UIBehaviour
@@ -85,7 +82,6 @@ namespace UnityEngine.UI
         public class SliderEvent : UnityEvent<float> { }
         public SliderEvent onValueChanged = new SliderEvent();
         float m_MinValue = 0f, m_MaxValue = 1f, m_Value;
-        public float minValue { get { return m_MinValue; } set { m_MinValue = value; this.value = m_Value; } }
         public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; this.value = m_Value; } }
         public virtual float value
         {
@@ -128,7 +124,6 @@ namespace UnityEngine.UI
     {
         public class OptionData
         {
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
             public string text { get; set; }
         }

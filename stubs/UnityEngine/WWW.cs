@@ -1,7 +1,7 @@
 // Stand-in for Unity's engine API: WWW (http(s) through HttpClient, file:// from disk; runs in the background until isDone).
 namespace UnityEngine
 {
-    public class WWW : System.IDisposable
+    public class WWW
     {
         static readonly System.Net.Http.HttpClient client = new System.Net.Http.HttpClient { Timeout = System.TimeSpan.FromSeconds(30) };
 
@@ -40,9 +40,7 @@ namespace UnityEngine
 
         public string url { get; private set; }
         public bool isDone { get { return done; } }
-        public float progress { get { return done ? 1f : 0f; } }
         public string error { get { return done ? failure : null; } }
-        public byte[] bytes { get { return done ? data : new byte[0]; } }
 
         public string text
         {
@@ -68,7 +66,5 @@ namespace UnityEngine
         {
             get { AudioClip clip = (AudioClip)System.Activator.CreateInstance(typeof(AudioClip), true); clip.name = url; return clip; }
         }
-
-        public void Dispose() { }
     }
 }
