@@ -76,6 +76,9 @@ public class UpgradeTests
         Assert.Contains(player.SeedUpgradeItems, i => i.id == "player_2");
         Assert.Equal("52%", Text("HUD/CurrentBonusPerSeedText"));
         Assert.Equal("208%", Text("HUD/CurrentSeedBonusText"));
+        // a row that comes in while the confirmation is closed finds it too
+        Play.Cmd("call " + Office + "CashUpgradeContainer/UpgradeItem_player__1 CashUpgradeItemMgr.buy", "wait 0.1");
+        Assert.Equal(20, GameHost.Find(Office + "CashUpgradeContainer").transform.childCount);
         Assert.Empty(Play.Exceptions);
     }
 
