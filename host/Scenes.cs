@@ -98,15 +98,13 @@ public static class Scenes
         Obj("SettingsMenuManager", (Transform)null, typeof(SettingsMenuManager));
         Obj("FacebookManager", (Transform)null, typeof(FacebookManager), typeof(OpenFacebook));
         Fill(EngineHost.SceneRoots());
-        // Popups the game opens only with SetActive(true) are closed in the scene.
-        foreach (GameObject popup in new[] { ui.adSkipped, ui.adFailed, ui.adNoInternet, ui.adNotAvailable, ui.m_sunEventSuccessfull, ui.NotEnoughGemsPopup, ui.ThanksPopup, ui.LoadingPopUp })
-            popup.SetActive(false);
-        foreach (GameObject hidden in new[] { ui.WelcomeBackPopup, harvest.HarvestDoneMenu, harvest.HarvestMenuButton, harvest.HarvestParticles, harvest.HarvestEventTexts, harvest.HarvestEndEventAnimation })
-            hidden.SetActive(false);
-        foreach (GameObject hidden in new[] { ui.GachaboxOpenSequence, ui.PayDayButton, ui.m_payDayPopup, ui.m_payDayImminentPopup, ui.m_payDaySuccesfullPopup })
-            hidden.SetActive(false);
+        // Popups and effects the game opens only with SetActive(true) are closed in the scene.
         EnableNotificationsManager asker = notifications.GetComponent<EnableNotificationsManager>();
-        foreach (GameObject hidden in new[] { ui.ReviewMenu, ui.moreGamesPopup, ui.AndroidQuitMenu, asker.AskForNotificationsPopup, asker.RainAdWatchedPopup })
+        foreach (GameObject hidden in new[] { ui.adSkipped, ui.adFailed, ui.adNoInternet, ui.adNotAvailable, ui.m_sunEventSuccessfull,
+            ui.NotEnoughGemsPopup, ui.ThanksPopup, ui.LoadingPopUp, ui.WelcomeBackPopup, harvest.HarvestDoneMenu, harvest.HarvestMenuButton,
+            harvest.HarvestParticles, harvest.HarvestEventTexts, harvest.HarvestEndEventAnimation, ui.GachaboxOpenSequence, ui.PayDayButton,
+            ui.m_payDayPopup, ui.m_payDayImminentPopup, ui.m_payDaySuccesfullPopup, ui.ReviewMenu, ui.moreGamesPopup, ui.AndroidQuitMenu,
+            asker.AskForNotificationsPopup, asker.RainAdWatchedPopup })
             hidden.SetActive(false);
     }
 
