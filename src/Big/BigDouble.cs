@@ -1,7 +1,9 @@
 /*
  * A number of any size: numerator × 10^exponent, numerator in [1,10) (0 for zero, negative for
- * negative values). ToString writes a text that Parse reads back to the same value, past the
- * double range too; small whole numbers are written as plain digits.
+ * negative values). While the exponent is below SMALL the value itself is also kept as a double,
+ * and sums, products and comparisons use it, so whole numbers stay exact while a double holds them.
+ * ToString writes a text that Parse reads back to the same value, past the double range too; small
+ * whole numbers are written as plain digits.
  */
 using System;
 using System.Globalization;
@@ -10,10 +12,12 @@ namespace Big {
   public class BigDouble : IComparable<BigDouble>, IEquatable<BigDouble> {
     public double numerator;
     public long exponent;
+    // numerator × 10^exponent as a double, set while |exponent| < SMALL.
+    double value;
 
     // Beyond this difference of exponents the smaller addend no longer shows in a double.
     const long PRECISION = 17;
-    // Operands below 10^SMALL are computed as plain doubles, so whole numbers stay exact.
+    // Operands below 10^SMALL are computed as plain doubles (value), so whole numbers stay exact.
     const long SMALL = 150;
 
     public BigDouble(double value) : this(value, 0) {
@@ -23,6 +27,7 @@ namespace Big {
       this.numerator = numerator;
       this.exponent = exponent;
       normalize();
+      if (Math.Abs(this.exponent) < SMALL) value = scale(numerator, exponent);
     }
 
     public static BigDouble create(double numerator, long exponent) {
@@ -74,7 +79,7 @@ namespace Big {
     }
 
     double toDouble() {
-      return scale(numerator, exponent);
+      return Math.Abs(exponent) < SMALL ? value : scale(numerator, exponent);
     }
 
     public static BigDouble operator +(BigDouble a, BigDouble b) {
@@ -126,6 +131,7 @@ namespace Big {
 
     public int CompareTo(BigDouble other) {
       if (ReferenceEquals(other, null)) return 1;
+      if (small(this, other)) return value.CompareTo(other.value);
       int sign = Math.Sign(numerator);
       int otherSign = Math.Sign(other.numerator);
       if (sign != otherSign) return sign.CompareTo(otherSign);
@@ -159,6 +165,7 @@ namespace Big {
     }
 
     public bool Equals(BigDouble other) {
+      if (!ReferenceEquals(other, null) && small(this, other)) return value.Equals(other.value);
       return !ReferenceEquals(other, null) && numerator.Equals(other.numerator) && exponent == other.exponent;
     }
 
@@ -167,16 +174,13 @@ namespace Big {
     }
 
     public override int GetHashCode() {
-      return HashCode.Combine(numerator, exponent);
+      return small(this, this) ? value.GetHashCode() : HashCode.Combine(numerator, exponent);
     }
 
-    // Plain digits when they read back to the same value ("5", "6000"), else "<numerator>E<exponent>".
+    // The double's shortest text while it holds the value ("5", "6000", "8.88E+20"), else "<numerator>E<exponent>".
     public override string ToString() {
       if (numerator == 0) return "0";
-      if (exponent >= -4 && exponent < 15) {
-        string plain = toDouble().ToString("R", CultureInfo.InvariantCulture);
-        if (plain.IndexOf('E') < 0 && Equals(Parse(plain))) return plain;
-      }
+      if (small(this, this)) return value.ToString("R", CultureInfo.InvariantCulture);
       return numerator.ToString("R", CultureInfo.InvariantCulture) + "E" + (exponent >= 0 ? "+" : "") + exponent.ToString(CultureInfo.InvariantCulture);
     }
 
@@ -184,9 +188,9 @@ namespace Big {
     public static BigDouble Parse(string s) {
       s = s.Trim();
       int e = s.IndexOfAny(new[] { 'E', 'e' });
-      if (e < 0) return create(double.Parse(s, CultureInfo.InvariantCulture), 0);
-      return create(double.Parse(s.Substring(0, e), CultureInfo.InvariantCulture),
-        long.Parse(s.Substring(e + 1), NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture));
+      long exponent = e < 0 ? 0 : long.Parse(s.Substring(e + 1), NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture);
+      if (Math.Abs(exponent) < SMALL) return new BigDouble(double.Parse(s, CultureInfo.InvariantCulture));
+      return create(double.Parse(s.Substring(0, e), CultureInfo.InvariantCulture), exponent);
     }
   }
 }

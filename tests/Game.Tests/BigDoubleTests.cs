@@ -20,6 +20,16 @@ public class BigDoubleTests
     }
 
     [Fact]
+    public void WholeNumberSumsStayExact()
+    {
+        BigDouble gems = 150;
+        foreach (BigDouble change in new BigDouble[] { -20, -50, 150, -30, -50, -50, -50 }) gems += change;
+        Assert.Equal(new BigDouble(50), gems);
+        Assert.True(gems >= 50);
+        Assert.Equal("50", gems.ToString());
+    }
+
+    [Fact]
     public void PowMaxAndRoundSmall()
     {
         Assert.Equal(new BigDouble(1000), BigDouble.Pow(10, 3));
