@@ -55,7 +55,8 @@ public static class Scenes
         ui.m_playerPlotDiscoveryText = Obj("plotsText", Obj("plotsDiscovered", hud), typeof(Text)).GetComponent<Text>();
         GameObject sun = Obj("sunStartButton", hud, typeof(Animator), typeof(SunEventAnim), typeof(CanvasGroup));
         ui.SunAnimator = sun.GetComponent<Animator>();
-        ui.SunAnimator.AddTransition("sunFinished", null, "AnimationEndEvent");
+        ui.SunAnimator.AddTransition("sunFinished", null, "AnimationStartEvent");
+        ui.SunAnimator.AddTransition("sunFinished", null, "AnimationEndEvent", 2.5f);
         ui.StartSunButton = Obj("StartSunButton", sun, typeof(Button));
         ui.CloudAnimator = Obj("cloud", hud, typeof(Animator), typeof(Button)).GetComponent<Animator>();
         ui.BackButton = Obj("BackButton", hud, typeof(Button), typeof(AndroidBackButton)).GetComponent<Button>();

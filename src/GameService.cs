@@ -504,7 +504,6 @@ public class GameService : IInitializable {
 
     public void ClaimSunEventFunds () {
        GainFunds (SunEventProfit, CurrencyType.coin);
-       SunEventProfit = 0;
     }
 
     public void BuyCashUpgrade (UpgradeItem item, PlotManager plot) {
@@ -660,6 +659,7 @@ public class GameService : IInitializable {
 
         Ads.AdsWatched
             .Where (w => w.placement == AdPlacement.sun)
+            .Do (_ => SunEventProfit = 0)
             .Subscribe (_ => Player.SunTimer.Value = settings.SunDuration)
             .AddTo (Farm);
 

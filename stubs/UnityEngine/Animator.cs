@@ -11,7 +11,7 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        class Transition { public string from, to, message; }
+        class Transition { public string from, to, message; public float delay; }
 
         List<Transition> transitions = new List<Transition>();
         string state = "";
@@ -19,10 +19,11 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
 
         // When SetTrigger(triggerOrState) or Play(triggerOrState) is called: the state becomes toState
-        // (Play: the played state when toState is null); a message is sent on the next frame to the object's components.
-        public void AddTransition(string triggerOrState, string toState, string message = null)
+        // (Play: the played state when toState is null); a message is sent to the object's components at the
+        // frame's animation events, delay seconds later. Several transitions of one trigger all apply.
+        public void AddTransition(string triggerOrState, string toState, string message = null, float delay = 0)
         {
-            transitions.Add(new Transition { from = triggerOrState, to = toState, message = message });
+            transitions.Add(new Transition { from = triggerOrState, to = toState, message = message, delay = delay });
         }
 
         public void SetTrigger(string name) { Follow(name, null); }
@@ -31,10 +32,13 @@ namespace UnityEngine
 
         void Follow(string name, string played)
         {
-            Transition t = transitions.Find(x => x.from == name);
-            if (t == null) { if (played != null) state = played; return; }
-            state = t.to ?? played ?? state;
-            if (t.message != null) EngineHost.animationEvents.Add(new KeyValuePair<Animator, string>(this, t.message));
+            List<Transition> found = transitions.FindAll(x => x.from == name);
+            if (found.Count == 0 && played != null) state = played;
+            foreach (Transition t in found)
+            {
+                state = t.to ?? played ?? state;
+                if (t.message != null) EngineHost.animationEvents.Add((this, t.message, Time.time + t.delay));
+            }
         }
 
         // A state's full path: "Base Layer.<name>" unless the name has its layer already.

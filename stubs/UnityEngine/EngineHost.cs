@@ -12,7 +12,7 @@ namespace UnityEngine
         internal static long componentCount;
         internal static bool building;
         internal static Dictionary<string, Object> resources = new Dictionary<string, Object>();
-        internal static List<KeyValuePair<Animator, string>> animationEvents = new List<KeyValuePair<Animator, string>>();
+        internal static List<(Animator animator, string message, float due)> animationEvents = new List<(Animator, string, float)>();
 
         static List<Object> pendingDestroy = new List<Object>();
         static List<KeyValuePair<float, Object>> timedDestroy = new List<KeyValuePair<float, Object>>();
@@ -37,11 +37,11 @@ namespace UnityEngine
             foreach (Component c in components.ToArray())
                 if (c.started && c.enabledSent && !c.destroyed) Send(c, "Update");
 
-            List<KeyValuePair<Animator, string>> events = animationEvents;
-            animationEvents = new List<KeyValuePair<Animator, string>>();
-            foreach (KeyValuePair<Animator, string> e in events)
-                if (!e.Key.destroyed)
-                    foreach (Component c in e.Key.go.components.ToArray()) Send(c, e.Value);
+            var events = animationEvents.FindAll(e => e.due <= Time.time);
+            animationEvents.RemoveAll(e => e.due <= Time.time);
+            foreach (var e in events)
+                if (!e.animator.destroyed)
+                    foreach (Component c in e.animator.go.components.ToArray()) Send(c, e.message);
 
             foreach (Coroutine co in coroutines.ToArray())
             {

@@ -48,15 +48,19 @@ public class AdTests
         Play.Cmd("wait 2.1");
         Assert.True(ui.m_sunEventSuccessfull.activeSelf);
         Assert.Equal(BigString.ToString(total, 2), ui.SunCollectedProfitText.text);
-        Play.Cmd("call HUD UIManager.ClaimSunProfits", "wait 0.1");
+        Play.Cmd("call HUD UIManager.ClaimSunProfits", "wait 2.6");
+        Text counter = GameHost.Find("HUD/sunStartButton").GetComponent<SunEventAnim>().RollingProfitText;
+        Assert.Equal(BigString.ToString(total, 2), counter.text);
         Assert.Equal(money + total, player.Money.Value);
         Assert.True(GameHost.Find("HUD/money").activeSelf);
 
-        // A second sun event with nothing collected pays nothing.
-        Play.Cmd("call GameManager GameManager.ShowSunAd", "wait 2.2");
-        Assert.Equal("0", ui.SunCollectedProfitText.text);
-        Play.Cmd("call HUD UIManager.ClaimSunProfits", "wait 0.1");
-        Assert.Equal(money + total, player.Money.Value);
+        // A second sun event counts and pays its own total only.
+        Play.Cmd("call GameManager GameManager.ShowSunAd", "tap Plot_Carrots", "wait 0.7", "swipe Plot_Carrots", "wait 1.5");
+        BigDouble second = game.SunEventProfit;
+        Assert.True(second > 0);
+        Play.Cmd("call HUD UIManager.ClaimSunProfits", "wait 2.6");
+        Assert.Equal(BigString.ToString(second, 2), counter.text);
+        Assert.Equal(money + total + second, player.Money.Value);
 
         Assert.Equal(-1f, player.PayDayTimer.Value);
         Play.Cmd("call GameManager GameManager.ShowPaydayAd", "wait 0.1");
