@@ -258,6 +258,7 @@ public class AchievementService : IInitializable
     }
 
     public void ResetAchievements() {
+        game.Player.UnlockedAchievementIDs.Clear();
     }
 
     public bool IsPlayServicesAvailable() {

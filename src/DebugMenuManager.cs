@@ -150,6 +150,7 @@ public class DebugMenuManager : MonoBehaviour
 	public void DBGAddFriendFarmer() {
 		counter++;
 		FriendFarmer ff = new FriendFarmer(counter.ToString(), "Ärde " + counter, true);
+		ff.ProfilePicture = new Texture2D(120, 120);
 		game.AddFriendFarmer( ff, game.Plots["Carrots"].GetComponent<PlotManager>());
 	}
 }

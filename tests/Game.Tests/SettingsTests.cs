@@ -142,6 +142,11 @@ public class SettingsTests
         carrots.State.Farmer.Value = true;
         Play.Cmd("call debugMenu DebugMenuManager.debugAdd2h");
         Assert.True(carrots.State.AccumulatedCrop.Value > 1000);
+        Assert.NotEmpty(player.UnlockedAchievementIDs);
+        Play.Cmd("call debugMenu DebugMenuManager.ResetAchis", "call debugMenu DebugMenuManager.DBGAddFriendFarmer", "pause", "resume");
+        string save = new EncryptorImpl().Decrypt(File.ReadAllText(Path.Combine(dir, "saveGame.idl")));
+        Assert.Contains("\"UnlockedAchievementIDs\":{}", save);
+        Assert.Contains("\"FriendFarmers\":{\"1235\":", save);
 
         DebugMenuManager debug = Find<DebugMenuManager>("HUD/menus/debugMenu");
         Play.Cmd("call debugMenu DebugMenuManager.ManualLoad");
