@@ -1,10 +1,12 @@
 // Stand-in for the Facebook Unity SDK (Facebook.Unity.FB). It logs in as the player described by the JSON
 // file named by the environment variable FB_PLAYER_FILE (sample: stubs/Facebook/player.json):
 //   {"id": "...", "first_name": "...", "friends": [{"id": "...", "first_name": "..."}, ...]}
-// With no such file the login answers cancelled and the game stays logged out. Init restores no session.
-// Graph calls (/me, /<id>, /<id>/picture, /me/friends) are answered from that file; pictures are a blank PNG
-// on this machine (file:// URL); the friend selector (AppRequest) picks the file's friends not excluded;
-// app invites succeed. Every callback comes on the next frame.
+// With no such file the login answers cancelled and the game stays logged out. A login is kept (the user id,
+// in FacebookLogin.txt in the data folder) until LogOut, as the SDK keeps its token: Init restores it while
+// that file still names the same player. Graph calls (/me, /<id>, /<id>/picture, /me/friends) are answered
+// from that file; pictures are a blank PNG of the asked width and height on this machine (file:// URL); the
+// friend selector (AppRequest) picks the file's friends not excluded; each app invite succeeds with its own
+// callback_id. Every callback comes on the next frame.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -17,7 +19,7 @@ namespace Facebook.Unity
     {
         static Dictionary<string, object> player;            // id, first_name (strings)
         static List<Dictionary<string, object>> friends;     // each id, first_name (strings)
-        static int requests;
+        static int requests, invites;
 
         public static bool IsInitialized { get; private set; }
 
@@ -28,7 +30,12 @@ namespace Facebook.Unity
         public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity)
         {
             IsInitialized = true;
-            Later(() => { if (onInitComplete != null) onInitComplete(); });
+            Later(() =>
+            {
+                if (File.Exists(KeptLogin) && LoadPlayer(File.ReadAllText(KeptLogin)))
+                    UnityEngine.Debug.Log("[Facebook] kept login of " + player["first_name"] + " (" + player["id"] + ")");
+                if (onInitComplete != null) onInitComplete();
+            });
         }
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
@@ -42,6 +49,7 @@ namespace Facebook.Unity
                     return;
                 }
                 UnityEngine.Debug.Log("[Facebook] logged in as " + player["first_name"] + " (" + player["id"] + ")");
+                File.WriteAllText(KeptLogin, (string)player["id"]);
                 Answer(callback, StandInResult.Ok(new Dictionary<string, object> { { "user_id", player["id"] } }));
             });
         }
@@ -51,6 +59,7 @@ namespace Facebook.Unity
             player = null;
             friends = null;
             AccessToken.CurrentAccessToken = null;
+            File.Delete(KeptLogin);
             UnityEngine.Debug.Log("[Facebook] logged out");
         }
 
@@ -95,7 +104,9 @@ namespace Facebook.Unity
             public static void AppInvite(Uri appLinkUrl, Uri previewImageUrl = null, FacebookDelegate<IAppInviteResult> callback = null)
             {
                 UnityEngine.Debug.Log("[Facebook] app invite " + appLinkUrl);
-                Later(() => Answer(callback, StandInResult.Ok(new Dictionary<string, object> { { "didComplete", true } })));
+                invites++;
+                var answer = new Dictionary<string, object> { { "didComplete", true }, { "callback_id", invites.ToString(CultureInfo.InvariantCulture) } };
+                Later(() => Answer(callback, StandInResult.Ok(answer)));
             }
         }
 
@@ -106,14 +117,24 @@ namespace Facebook.Unity
             if (callback != null) callback(result as T);
         }
 
-        // Reads FB_PLAYER_FILE; true when it names a readable player. Ids are kept as strings.
-        static bool LoadPlayer()
+        static string KeptLogin { get { return Path.Combine(UnityEngine.Application.persistentDataPath, "FacebookLogin.txt"); } }
+
+        // The player in FB_PLAYER_FILE, or null when it names no readable player.
+        internal static Dictionary<string, object> PlayerFile()
         {
             var path = Environment.GetEnvironmentVariable("FB_PLAYER_FILE");
-            if (string.IsNullOrEmpty(path) || !File.Exists(path)) return false;
+            if (string.IsNullOrEmpty(path) || !File.Exists(path)) return null;
             var file = global::MiniJSON.Json.Deserialize(File.ReadAllText(path)) as Dictionary<string, object>;
-            if (file == null || !file.ContainsKey("id")) return false;
-            player = Person(file);
+            return file != null && file.ContainsKey("id") ? file : null;
+        }
+
+        // Logs in as the player of FB_PLAYER_FILE (with keptId, only when it is that user); true when it did. Ids are kept as strings.
+        static bool LoadPlayer(string keptId = null)
+        {
+            var file = PlayerFile();
+            var who = file == null ? null : Person(file);
+            if (who == null || (keptId != null && (string)who["id"] != keptId)) return false;
+            player = who;
             friends = ((file.ContainsKey("friends") ? file["friends"] as List<object> : null) ?? new List<object>())
                 .OfType<Dictionary<string, object>>().Select(Person).ToList();
             AccessToken.CurrentAccessToken = new AccessToken { UserId = (string)player["id"] };
@@ -142,7 +163,7 @@ namespace Facebook.Unity
                 return StandInResult.Ok(answer);
             }
             if (parts.Count == 2 && parts[1] == "picture")
-                return StandInResult.Ok(new Dictionary<string, object> { { "data", new Dictionary<string, object> { { "url", BlankPictureUrl() }, { "is_silhouette", true } } } });
+                return StandInResult.Ok(new Dictionary<string, object> { { "data", new Dictionary<string, object> { { "url", BlankPictureUrl(Size(query, "width"), Size(query, "height")) }, { "is_silhouette", true } } } });
             if (parts.Count == 2 && parts[1] == "friends" && who == player)
                 return StandInResult.Ok(FriendList());
             return StandInResult.Fail("Unsupported Graph query: " + query);
@@ -153,12 +174,20 @@ namespace Facebook.Unity
             return new Dictionary<string, object> { { "data", friends.Cast<object>().ToList() } };
         }
 
-        // A blank 1x1 white PNG written once to the temp folder; the game downloads it with WWW.
-        static string BlankPictureUrl()
+        // A size the picture query asks ("width=120"); Graph's square picture (50) when it asks none.
+        static int Size(string query, string name)
         {
-            var path = Path.Combine(Path.GetTempPath(), "fb-standin-blank-picture.png");
+            var asked = query.Split('?').Skip(1).SelectMany(q => q.Split('&')).FirstOrDefault(p => p.StartsWith(name + "="));
+            int size;
+            return asked != null && int.TryParse(asked.Substring(name.Length + 1), out size) && size > 0 ? size : 50;
+        }
+
+        // A blank PNG of that size written once to the temp folder; the game downloads it with WWW.
+        static string BlankPictureUrl(int width, int height)
+        {
+            var path = Path.Combine(Path.GetTempPath(), "fb-standin-blank-picture-" + width + "x" + height + ".png");
             if (!File.Exists(path))
-                File.WriteAllBytes(path, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR4nGP4DwQACfsD/fteaysAAAAASUVORK5CYII="));
+                File.WriteAllBytes(path, new UnityEngine.Texture2D(width, height).EncodeToPNG());
             return new Uri(path).AbsoluteUri;
         }
     }

@@ -65,6 +65,7 @@ public class FriendTests : IDisposable
         // With the menu closed, the first friend comes by boat and sends a heart to the plot.
         Play.Cmd("tap HUD/FriendFarmerToggle", "call HUD UIManager.ToggleFriendFarmerMenu", "wait 5.5");
         Assert.True(GameHost.Find("Plot_Carrots/HeartParticles").GetComponent<ParticleSystem>().isPlaying);
+        Assert.NotNull(GameHost.Find("CharacterAnimator").GetComponent<FriendFarmerCharacter>().ProfilePicture.sprite);
 
         Play.Cmd("pause");
         game = Start(dir);
@@ -93,8 +94,8 @@ public class FriendTests : IDisposable
         PlayerData player = Play.Get<GameService>().Player;
         int invites = player.InvitesSent;
         Play.Cmd("call FacebookManager FacebookManager.LoginFromFarmersDialog", "wait 0.3",
-            "call FacebookManager FacebookManager.SendAppInvite", "wait 0.3");
-        Assert.Equal(invites + 1, player.InvitesSent);
+            "call FacebookManager FacebookManager.SendAppInvite", "wait 0.3", "call FacebookManager FacebookManager.SendAppInvite", "wait 0.3");
+        Assert.Equal(invites + 2, player.InvitesSent);
         Play.Cmd("call FacebookManager FacebookManager.Logout", "wait 0.1");
         Assert.False(facebook.IsLoggedToFacebook.Value);
         Assert.Contains(GameHost.Show("notification"), l => l.EndsWith(": Logged out of Facebook."));
