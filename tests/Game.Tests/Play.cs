@@ -27,6 +27,7 @@ public static class Play
             Console.SetOut(new Tee(Console.Out, log));
         }
         dir = dir ?? NewDataDir();
+        Environment.SetEnvironmentVariable("LANG", "en_US.UTF-8"); // an English device, whatever this machine's locale
         log.GetStringBuilder().Clear();
         GameHost.Boot(dir);
         for (int i = 0; i < 600 && GameHost.Find("Plot_Carrots") == null; i++) GameHost.Frame();
