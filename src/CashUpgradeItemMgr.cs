@@ -21,7 +21,7 @@ public class CashUpgradeItemMgr : MonoBehaviour
     private DangerousSeedsPopupMgr m_dangerousSeedsPopupMgr;
 	
 	private void Awake() {
-		m_dangerousSeedsPopupMgr = GameObject.Find("HUD").transform.Find("menus/seedPurchaseConfirmation").GetComponent<DangerousSeedsPopupMgr>();
+		m_dangerousSeedsPopupMgr = GameObject.Find("HUD/menus/seedPurchaseConfirmation").GetComponent<DangerousSeedsPopupMgr>();
 	}
 
 	public void Init (UpgradeItem item)

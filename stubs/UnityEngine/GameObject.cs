@@ -113,7 +113,8 @@ namespace UnityEngine
             foreach (Transform child in g.tr.children) Collect(child.go, includeInactive, list);
         }
 
-        // Active objects only; "a/b/c" finds c under b under an object named a.
+        // Active objects only; "a/b/c" finds c under b under an object named a, even an inactive c when a is
+        // an active scene root (a path from the root).
         public static GameObject Find(string name)
         {
             string[] parts = name.Trim('/').Split('/');
@@ -122,7 +123,7 @@ namespace UnityEngine
                 if (g.destroyed || g.objName != parts[0] || g.IsAsset || !g.activeInHierarchy) continue;
                 if (parts.Length == 1) return g;
                 Transform t = g.tr.Find(string.Join("/", parts, 1, parts.Length - 1));
-                if (t != null && t.go.activeInHierarchy) return t.go;
+                if (t != null && (g.tr.parentT == null || t.go.activeInHierarchy)) return t.go;
             }
             return null;
         }
