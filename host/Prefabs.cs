@@ -15,10 +15,13 @@ public static class Prefabs
         Slerp = Done(Prefab("collectParticle", typeof(SlerpParticle)));
         NotificationBanner = Done(Prefab("NotificationBanner", typeof(NotificationItem)));
         ShoeboxNotificationBanner = Done(Prefab("ShoeboxNotificationBanner", typeof(NotificationItemShoebox)));
-        IAPBanner = Done(Prefab("IAPBanner", typeof(IAPMenuItem)));
-        GemItemBanner = Done(Prefab("GemItemBanner", typeof(GemMenuItem)));
+        IAPBanner = Done(Prefab("IAPBanner", typeof(IAPMenuItem), typeof(Button)));
+        Wire(IAPBanner, IAPBanner.GetComponent<IAPMenuItem>(), "Buy");
+        GemItemBanner = Done(Prefab("GemItemBanner", typeof(GemMenuItem), typeof(Button)));
+        Wire(GemItemBanner, GemItemBanner.GetComponent<GemMenuItem>(), "Buy");
         LevelUpEffect = Done(Prefab("LevelUpEffect", typeof(LevelUpEffects)));
         CashUpgradeItem = Done(Prefab("CashUpgradeItem", typeof(CashUpgradeItemMgr), typeof(Button)));
+        Wire(CashUpgradeItem, CashUpgradeItem.GetComponent<CashUpgradeItemMgr>(), "buy");
         UpgradePanelItem = Prefab("UpgradePanelItem");
         Obj("parent", UpgradePanelItem, typeof(UpgradeManager));
         Done(UpgradePanelItem);

@@ -1,6 +1,7 @@
 // The two scenes, built with the game's classes where its code looks for them; the animator tables
 // stand in for the missing animation assets.
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
@@ -58,7 +59,11 @@ public static class Scenes
         ui.SunAnimator.AddTransition("sunFinished", null, "AnimationEndEvent");
         ui.StartSunButton = Obj("StartSunButton", sun, typeof(Button));
         ui.CloudAnimator = Obj("cloud", hud, typeof(Animator), typeof(Button)).GetComponent<Animator>();
+        // The device's back key: the back button while a menu shows it, else (with the first-level buttons) the quit menu.
+        ui.firstLevelButtons = Obj("firstLevelButtons", hud);
+        Wire(Obj("QuitKey", ui.firstLevelButtons, typeof(Button), typeof(AndroidBackButton)), ui, "OpenAndroidQuitMenu");
         ui.BackButton = Obj("BackButton", hud, typeof(Button), typeof(AndroidBackButton)).GetComponent<Button>();
+        Wire(ui.BackButton.gameObject, ui, "closeMenus", "backButton");
         GameObject pools = Obj("objectPools", hud);
         foreach (string pool in new[] { "coins", "harvestParticles", "shoeBoxAnim", "shoeBoxCollectables" }) Obj(pool, pools);
         ui.menus = Obj("menus", hud);
@@ -69,7 +74,6 @@ public static class Scenes
         languages.captionText = Obj("Label", languages.gameObject, typeof(Text)).GetComponent<Text>();
         languages.RefreshShownValue();
         ui.m_debugMenu.GetComponent<DebugMenuManager>().LanguageDropdown = languages;
-        ui.m_debugMenu.SetActive(false);
         ui.UpgradePanelItem = Prefabs.UpgradePanelItem;
         ui.NotificationBanner = Prefabs.NotificationBanner;
         ui.ShoeboxNotificationBanner = Prefabs.ShoeboxNotificationBanner;
@@ -83,6 +87,7 @@ public static class Scenes
         GameObject improvements = Obj("ImprovementManager", (Transform)null, typeof(ImprovementManager));
         improvements.GetComponent<ImprovementManager>().CashUpgradeItem = Prefabs.CashUpgradeItem;
         improvements.GetComponent<ImprovementManager>().GoogleAchievementsButton = Obj("GoogleAchievementsButton", improvements, typeof(Button));
+        improvements.GetComponent<ImprovementManager>().ImprovementOffice = ui.m_improvementsMenu = Obj("m_improvementsMenu", ui.menus);
         Obj("FarmMasteryManager", (Transform)null, typeof(FarmMasteryManager)).GetComponent<FarmMasteryManager>().CardPrefab = Prefabs.Card;
         Obj("RudolfManager", (Transform)null, typeof(RudolfManager));
         GameObject friends = Obj("FriendFarmerManager", (Transform)null, typeof(FriendFarmerManager));
@@ -90,21 +95,29 @@ public static class Scenes
         GameObject character = Obj("CharacterAnimator", friends, typeof(Animator), typeof(FriendFarmerCharacter));
         friends.GetComponent<FriendFarmerManager>().CharacterAnimator = character.GetComponent<Animator>();
         character.GetComponent<FriendFarmerCharacter>().HeartParticle = Prefabs.Slerp;
-        Obj("GoldenItemManager", (Transform)null, typeof(GoldenItemManager));
+        GoldenItemManager golden = Obj("GoldenItemManager", (Transform)null, typeof(GoldenItemManager)).GetComponent<GoldenItemManager>();
         GameObject notifications = Obj("EnableNotificationsManager", (Transform)null, typeof(EnableNotificationsManager));
         notifications.GetComponent<EnableNotificationsManager>().RainAdWatchedSlider = Obj("RainAdWatchedSlider", notifications, typeof(Scrollbar));
         notifications.GetComponent<EnableNotificationsManager>().AskForNotifcationsPopupSlider = Obj("AskForNotifcationsPopupSlider", notifications, typeof(Scrollbar));
         Obj("ReviewPopupManager", (Transform)null, typeof(ReviewPopupManager));
-        Obj("SettingsMenuManager", (Transform)null, typeof(SettingsMenuManager));
+        SettingsMenuManager settings = Obj("SettingsMenuManager", (Transform)null, typeof(SettingsMenuManager)).GetComponent<SettingsMenuManager>();
         Obj("FacebookManager", (Transform)null, typeof(FacebookManager), typeof(OpenFacebook));
         Fill(EngineHost.SceneRoots());
-        // Popups and effects the game opens only with SetActive(true) are closed in the scene.
+        foreach (DynamicAudioSource music in new[] { ui.bgMusic, sun.GetComponent<SunEventAnim>().BackgroundMusic, harvest.m_backgroundAudio })
+            music.isMusic = true;
+        settings.versionText.key = "Main.Settings.Version.Text";
+        // The popups the game opens with OpenMenu and leaves to closeMenus are under HUD/menus.
         EnableNotificationsManager asker = notifications.GetComponent<EnableNotificationsManager>();
-        foreach (GameObject hidden in new[] { ui.adSkipped, ui.adFailed, ui.adNoInternet, ui.adNotAvailable, ui.m_sunEventSuccessfull,
+        foreach (GameObject menu in new[] { ui.m_sunEventSuccessfull, ui.m_sunEntryMenu, ui.m_cloudEntryMenu, ui.m_cloudInProgressMenu,
+            ui.m_generationsMenu, ui.moreGamesPopup, ui.FacebookConnectMenu, ui.SeedHelpMenu, ui.ReviewMenu, asker.AskForNotificationsPopup, asker.RainAdWatchedPopup })
+            menu.transform.SetParent(ui.menus.transform, false);
+        // Popups and effects the game opens only with SetActive(true), the menus and the golden items are closed in the scene.
+        foreach (GameObject hidden in new[] { ui.adSkipped, ui.adFailed, ui.adNoInternet, ui.adNotAvailable,
             ui.NotEnoughGemsPopup, ui.ThanksPopup, ui.LoadingPopUp, ui.WelcomeBackPopup, harvest.HarvestDoneMenu, harvest.HarvestMenuButton,
             harvest.HarvestParticles, harvest.HarvestEventTexts, harvest.HarvestEndEventAnimation, ui.GachaboxOpenSequence, ui.PayDayButton,
-            ui.m_payDayPopup, ui.m_payDayImminentPopup, ui.m_payDaySuccesfullPopup, ui.ReviewMenu, ui.moreGamesPopup, ui.AndroidQuitMenu,
-            asker.AskForNotificationsPopup, asker.RainAdWatchedPopup })
+            ui.m_payDayPopup, ui.m_payDayImminentPopup, ui.m_payDaySuccesfullPopup, ui.AndroidQuitMenu, ui.BackButton.gameObject,
+            golden.m_goldenDoghouse, golden.m_goldenTractor, golden.m_goldenOuthouse, golden.m_goldenBird, golden.m_goldenBoat, golden.m_goldenSickle }
+            .Concat(ui.menus.transform.Cast<Transform>().Select(t => t.gameObject)))
             hidden.SetActive(false);
     }
 

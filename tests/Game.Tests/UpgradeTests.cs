@@ -65,7 +65,6 @@ public class UpgradeTests
 
         // otherwise the dangerous-seeds confirmation opens, and confirm buys
         GameObject popup = GameHost.Find("HUD/menus/seedPurchaseConfirmation");
-        popup.SetActive(false); // the host's scene starts with its menus shown; a player sees it closed
         Play.Cmd("call " + Office + "SeedUpgradeContainer/UpgradeItem_player_2 CashUpgradeItemMgr.buy");
         Assert.True(popup.activeSelf);
         Assert.NotEqual("", Text("HUD/menus/seedPurchaseConfirmation/WarningText"));
