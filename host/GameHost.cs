@@ -17,11 +17,13 @@ public static class GameHost
     static bool registered;
     static readonly Stopwatch clock = Stopwatch.StartNew();
     static double nextFrame;
+    static bool paused;
 
     // Sets the data folder (null: the engine's default), registers scenes and prefabs once, loads "Loading".
     public static void Boot(string dataDir)
     {
         if (dataDir != null) Application.persistentDataPath = dataDir;
+        paused = false;
         if (!registered)
         {
             registered = true;
@@ -33,13 +35,13 @@ public static class GameHost
         Frame();
     }
 
-    // One frame, at most 60 a second.
+    // One frame, at most 60 a second; none while the app is in the background (only the time passes).
     public static void Frame()
     {
         double wait = nextFrame - clock.Elapsed.TotalSeconds;
         if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
         nextFrame = Math.Max(nextFrame, clock.Elapsed.TotalSeconds - FrameSeconds) + FrameSeconds;
-        EngineHost.RunFrame();
+        if (!paused) EngineHost.RunFrame();
     }
 
     // Runs frames for that many (real) seconds, or until the game quits.
@@ -55,20 +57,26 @@ public static class GameHost
         string[] words = command.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return true;
         string arg = words.Length > 1 ? words[1] : null;
+        float seconds;
         switch (words[0])
         {
             case "quit": return false;
             case "wait":
-                float seconds;
                 if (float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds)) Frames(seconds);
                 else Console.WriteLine("wait SECONDS");
                 break;
-            case "pause": EngineHost.Pause(true); break;
-            case "resume": EngineHost.Pause(false); break;
+            case "pause": EngineHost.Pause(paused = true); break;
+            case "resume": EngineHost.Pause(paused = false); break;
+            case "back": EngineHost.Press(KeyCode.Escape); Frame(); break;
             case "show": foreach (string line in Show(arg)) Console.WriteLine(line); break;
             case "tap": Pointer<IPointerClickHandler>(arg, h => h.OnPointerClick(Event())); break;
             case "swipe":
-                Pointer<IPointerEnterHandler>(arg, h => h.OnPointerEnter(Event()));
+                if (Pointer<IPointerEnterHandler>(arg, h => h.OnPointerEnter(Event()))) Pointer<IPointerExitHandler>(arg, h => h.OnPointerExit(Event()));
+                break;
+            case "hold":
+                if (!float.TryParse(words.Length > 2 ? words[2] : null, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds)) { Console.WriteLine("hold PATH SECONDS"); break; }
+                if (!Pointer<IPointerEnterHandler>(arg, h => h.OnPointerEnter(Event()))) break;
+                Frames(seconds);
                 Pointer<IPointerExitHandler>(arg, h => h.OnPointerExit(Event()));
                 break;
             case "call": Call(arg, words.Length > 2 ? words[2] : "", words.Skip(3).ToArray()); break;
@@ -77,26 +85,31 @@ public static class GameHost
         return !EngineHost.QuitRequested;
     }
 
-    // An object by path as GameObject.Find takes it; inactive ones are searched under the scene roots.
+    // An object by path: names from any object down, active objects first as GameObject.Find takes them,
+    // then inactive ones; a step NAME#n is the n-th of the same-named siblings.
     public static GameObject Find(string path)
     {
         if (string.IsNullOrEmpty(path)) return null;
-        GameObject found = GameObject.Find(path);
+        GameObject found = path.Contains('#') ? null : GameObject.Find(path);
         if (found != null) return found;
-        foreach (GameObject root in EngineHost.SceneRoots())
-        {
-            Transform t = root.name == path ? root.transform : Below(root.transform, path);
-            if (t != null) return t.gameObject;
-        }
-        return null;
+        string[] steps = path.Trim('/').Split('/');
+        return EngineHost.SceneRoots().SelectMany(r => r.GetComponentsInChildren<Transform>(true)).Where(t => Ends(t, steps, steps.Length - 1))
+            .Select(t => t.gameObject).OrderBy(g => !g.activeInHierarchy).FirstOrDefault();
     }
 
-    static Transform Below(Transform t, string path)
+    // Whether t is steps[i] (NAME or NAME#n) with its parents the steps before it.
+    static bool Ends(Transform t, string[] steps, int i)
     {
-        Transform found = path.StartsWith(t.name + "/") ? t.Find(path.Substring(t.name.Length + 1)) : t.Find(path);
-        foreach (Transform child in t)
-            if (found == null) found = Below(child, path);
-        return found;
+        if (i < 0) return true;
+        string[] step = steps[i].Split('#');
+        int n = 1;
+        if (t == null || t.name != step[0] || (step.Length > 1 && !int.TryParse(step[1], out n))) return false;
+        if (step.Length > 1)
+        {
+            IEnumerable<Transform> siblings = t.parent == null ? EngineHost.SceneRoots().Select(r => r.transform) : t.parent.Cast<Transform>();
+            if (siblings.Where(s => s.name == step[0]).ElementAtOrDefault(n - 1) != t) return false;
+        }
+        return Ends(t.parent, steps, i - 1);
     }
 
     // "path: text" for each active Text under the object at path, or under every scene root.
@@ -124,12 +137,15 @@ public static class GameHost
         return new PointerEventData(EventSystem.current);
     }
 
-    static void Pointer<T>(string path, Action<T> send)
+    // A finger reaches only what is shown (and a Button acts only while interactable, as Button does).
+    static bool Pointer<T>(string path, Action<T> send)
     {
         GameObject go = Found(path);
-        if (go == null) return;
+        if (go == null) return false;
+        if (!go.activeInHierarchy) { Console.WriteLine("not shown: " + path); return false; }
         foreach (T handler in go.GetComponents<T>())
             EngineHost.Guard(() => send(handler));
+        return true;
     }
 
     // Calls Component.Method on the object with the arguments converted to the parameter types.

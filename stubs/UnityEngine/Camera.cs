@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine API: Camera (orthographic projection), Screen, Input (no touches or keys here) and SystemInfo.
+// Stand-in for Unity's engine API: Camera (orthographic projection), Screen, Input (no touches; a key the host presses is down for one frame) and SystemInfo.
 namespace UnityEngine
 {
     public class Camera : Behaviour
@@ -55,7 +55,8 @@ namespace UnityEngine
     public static class Input
     {
         public static int touchCount { get { return 0; } }
-        public static bool GetKeyDown(KeyCode key) { return false; }
+        internal static KeyCode? down;
+        public static bool GetKeyDown(KeyCode key) { return down == key; }
         public static Touch GetTouch(int index) { throw new System.ArgumentException("Index out of bounds: there are no touches here."); }
     }
 

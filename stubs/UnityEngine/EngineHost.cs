@@ -19,16 +19,19 @@ namespace UnityEngine
         static Dictionary<string, System.Action> scenes = new Dictionary<string, System.Action>();
         static string pendingScene;
         static AsyncOperation pendingLoad;
+        static KeyCode? pressed;
         static Dictionary<(System.Type, string, int), MethodInfo> messageCache = new Dictionary<(System.Type, string, int), MethodInfo>();
 
         public static event System.Action Updating;
         public static event System.Action<bool> Pausing;
         public static bool QuitRequested { get; internal set; }
 
-        // One frame: time, a pending scene load, Starts, Updates, animation events, coroutines, Updating, then destroys.
+        // One frame: time, the key pressed, a pending scene load, Starts, Updates, animation events, coroutines, Updating, then destroys.
         public static void RunFrame()
         {
             Time.Advance();
+            Input.down = pressed;
+            pressed = null;
             LoadPendingScene();
 
             foreach (Component c in components.ToArray())
@@ -74,6 +77,9 @@ namespace UnityEngine
             if (Pausing != null)
                 foreach (System.Delegate d in Pausing.GetInvocationList()) Guard(() => ((System.Action<bool>)d)(paused));
         }
+
+        // A key pressed on the device: Input.GetKeyDown says so during the next frame.
+        public static void Press(KeyCode key) { pressed = key; }
 
         // Runs a; an exception is logged and swallowed, as Unity does for callbacks.
         public static void Guard(System.Action a)

@@ -38,7 +38,7 @@ public class AdTests
         Assert.InRange(player.RainTimer.Value, 14398f, 14399f);
 
         BigDouble money = player.Money.Value;
-        Play.Cmd("call GameManager GameManager.ShowSunAd", "wait 0.1");
+        Play.Cmd("back", "call GameManager GameManager.ShowSunAd", "wait 0.1"); // the rain popup closed
         Assert.True(game.SunEventOn.Value);
         Assert.False(GameHost.Find("HUD/money").activeSelf);
         Play.Cmd("swipe Plot_Carrots");

@@ -22,7 +22,8 @@ public class HarvestTests
         Play.Start();
         Play.Cmd("tap Plot_Carrots", "wait 0.8", "swipe Plot_Carrots");
         for (int i = 0; i < 4; i++) Play.Cmd("call HUD/menus/debugMenu DebugMenuManager.debugAddMoney");
-        Play.Cmd(Six.Select(c => "tap Plot_" + c).ToArray());
+        Play.Cmd(Six.Take(5).Select(c => "tap Plot_" + c).ToArray());
+        Play.Cmd("back", "tap Plot_Corn"); // the fifth plot asks for a review
         GameService game = Play.Get<GameService>();
         HarvestManager hm = GameHost.Find("HarvestManager").GetComponent<HarvestManager>();
         game.Player.CashUpgradeItems.Add(game.CashUpgradesForCurrentFarm()[0]);

@@ -50,7 +50,7 @@ public class UpgradeTests
         Assert.Contains(GameHost.Show("notification/content"), l => l.EndsWith("Upgrade bought!"));
 
         // the farmer collects round after round by itself (0.6 s each); one swipe takes them all
-        Play.Cmd("wait 1.5");
+        Play.Cmd("back", "wait 1.5");
         float crop = Plot("Carrots").State.AccumulatedCrop.Value;
         Assert.InRange(crop, 2f, 4f);
         Play.Cmd("swipe Plot_Carrots");
