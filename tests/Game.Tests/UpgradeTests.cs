@@ -50,7 +50,7 @@ public class UpgradeTests
         Assert.Contains(GameHost.Show("notification/content"), l => l.EndsWith("Upgrade bought!"));
 
         // the farmer collects round after round by itself (0.6 s each); one swipe takes them all
-        Play.Cmd("wait 1.5");
+        Play.Cmd("back", "wait 1.5");
         float crop = Plot("Carrots").State.AccumulatedCrop.Value;
         Assert.InRange(crop, 2f, 4f);
         Play.Cmd("swipe Plot_Carrots");
@@ -65,7 +65,6 @@ public class UpgradeTests
 
         // otherwise the dangerous-seeds confirmation opens, and confirm buys
         GameObject popup = GameHost.Find("HUD/menus/seedPurchaseConfirmation");
-        popup.SetActive(false); // the host's scene starts with its menus shown; a player sees it closed
         Play.Cmd("call " + Office + "SeedUpgradeContainer/UpgradeItem_player_2 CashUpgradeItemMgr.buy");
         Assert.True(popup.activeSelf);
         Assert.NotEqual("", Text("HUD/menus/seedPurchaseConfirmation/WarningText"));
