@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Linq;
 using Big;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -59,7 +60,12 @@ public class PlotTests
 
         PlotManager carrots = Plot("Carrots");
         GameObject button = GameHost.Find("HUD/UpgradePanelTransform/upgradeItem_Carrots/parent/m_addStackButton");
-        Play.Cmd("hold HUD/UpgradePanelTransform/upgradeItem_Carrots/parent/m_addStackButton 0.7");
+        PointerEventData e = new PointerEventData(EventSystem.current);
+        foreach (IPointerEnterHandler h in button.GetComponents<IPointerEnterHandler>()) h.OnPointerEnter(e);
+        GameHost.Frames(0.2f);
+        Assert.Equal(1f, carrots.State.ProductionAmount.Value); // the first buy comes after ~0.26 s
+        GameHost.Frames(0.5f);
+        foreach (IPointerExitHandler h in button.GetComponents<IPointerExitHandler>()) h.OnPointerExit(e);
         float held = carrots.State.ProductionAmount.Value;
         Assert.InRange(held, 3f, 9f);
         GameHost.Frames(0.2f);
