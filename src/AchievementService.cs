@@ -262,11 +262,11 @@ public class AchievementService : IInitializable
     }
 
     public bool IsPlayServicesAvailable() {
-        AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        AndroidJavaObject currentActivity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+        using AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+        using AndroidJavaObject currentActivity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
         
-        AndroidJavaClass GoogleApiAvailability = new AndroidJavaClass("com.google.android.gms.common.GoogleApiAvailability");
-        AndroidJavaObject gaa = GoogleApiAvailability.CallStatic<AndroidJavaObject>("getInstance");
+        using AndroidJavaClass GoogleApiAvailability = new AndroidJavaClass("com.google.android.gms.common.GoogleApiAvailability");
+        using AndroidJavaObject gaa = GoogleApiAvailability.CallStatic<AndroidJavaObject>("getInstance");
         
         int status = gaa.Call<int>("isGooglePlayServicesAvailable", currentActivity);
         

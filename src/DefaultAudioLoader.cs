@@ -24,6 +24,7 @@ public class DefaultAudioLoader : AudioLoader
       if (!_clips.ContainsKey(name))
       {
         this.debug("Audioclip not defined for key: " + name);
+        return Observable.Return<AudioClip>(null);
       }
 
       return Observable.Return(_clips[name]);

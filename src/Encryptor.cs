@@ -30,12 +30,12 @@ public class EncryptorImpl : Encryptor
     {
         byte[] toEncryptArray = Encoding.UTF8.GetBytes(toEncrypt);
 
-        RijndaelManaged rDel = new RijndaelManaged();
+        using RijndaelManaged rDel = new RijndaelManaged();
         rDel.Key = keyArray;
         rDel.Mode = CipherMode.ECB;
         rDel.Padding = PaddingMode.PKCS7;
 
-        ICryptoTransform cTransform = rDel.CreateEncryptor();
+        using ICryptoTransform cTransform = rDel.CreateEncryptor();
         byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
         return System.Convert.ToBase64String(resultArray, 0, resultArray.Length);
     }
@@ -47,12 +47,12 @@ public class EncryptorImpl : Encryptor
     {
         byte[] toEncryptArray = System.Convert.FromBase64String(toDecrypt);
 
-        RijndaelManaged rDel = new RijndaelManaged();
+        using RijndaelManaged rDel = new RijndaelManaged();
         rDel.Key = keyArray;
         rDel.Mode = CipherMode.ECB;
         rDel.Padding = PaddingMode.PKCS7;
 
-        ICryptoTransform cTransform = rDel.CreateDecryptor();
+        using ICryptoTransform cTransform = rDel.CreateDecryptor();
         byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
         return Encoding.UTF8.GetString(resultArray);
     }

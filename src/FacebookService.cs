@@ -5,8 +5,8 @@
  * which wipes stored helpers when the signed-in user changes and then requests player data once
  * the internet is available. Adding helpers to a plot runs a friend selector, then a profile query
  * and a picture query for each friend, and ends in game.AddFriendFarmer. The flags and the profile
- * and friends caches are static, and profile is never reset, so player data is fetched at most
- * once per process after a successful response.
+ * and friends caches are static; profile is reset at logout, so player data is fetched once per
+ * login after a successful response.
  */
 using UnityEngine;
 using System.Collections.Generic;
@@ -47,7 +47,7 @@ public class FacebookService : IInitializable {
 	/// </summary>
 	private static List<object> friends = null;
 	/// <summary>
-	/// Non-null once a /me response has been parsed; this gates both RequestPlayersFBData and
+	/// Non-null from a parsed /me response until logout; this gates both RequestPlayersFBData and
 	/// onAddFriendFarmerClicked.
 	/// </summary>
 	private static Dictionary<string, string> profile = null;
@@ -238,9 +238,10 @@ public class FacebookService : IInitializable {
 			FB.LogOut();
             UIm.MakeNotificationBannerObject (localization.Text("CODE.Facebook.LoggedOut.Text"));
 		}
-        // Clearing OnLoggedInCalled lets the next login run its setup again, but the static
-        // profile stays set, so player data is not fetched again.
+        // Clearing OnLoggedInCalled and the static profile lets the next login, maybe of another
+        // user, run its setup and fetch its own player data again.
         IsLoggedToFacebook.Value=false;
+		profile = null;
 
 		//Reset the logged in callback
 		OnLoggedInCalled = false;
@@ -534,11 +535,11 @@ public class FacebookService : IInitializable {
 
 				//For each seleceted friend either load in the profile or tell the player that the farmer was already added
 				int addedCount = 0;
-				// addedCount is both the loop index and the number shown in the banner, so it ends
-				// equal to selectedFriendIDs.Count.
-				for(; selectedFriendIDs.Count > addedCount; addedCount++)
+				// addedCount, the number shown in the banner, counts the friends fetched or added, not
+				// those skipped at the plot's limit.
+				for(int i = 0; selectedFriendIDs.Count > i; i++)
 				{
-					var id = selectedFriendIDs[addedCount];
+					var id = selectedFriendIDs[i];
 
 					// An unknown friend is fetched in the background and reaches
 					// game.AddFriendFarmer later. A known friend is added to this plot directly if
@@ -546,10 +547,12 @@ public class FacebookService : IInitializable {
 					if(!game.Player.FriendFarmers.ContainsKey(id))
 					{
 						LoadFriendFarmerAPI(id, pm);
+						addedCount++;
 					}
 					else if(pm.State.FriendFarmers.Count < game.settings.MaxFriendFarmersPerPlot)
 					{
 						pm.State.FriendFarmers.Add(id);
+						addedCount++;
 					}
 				}
 				if(addedCount > 0)

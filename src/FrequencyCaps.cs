@@ -102,8 +102,7 @@ public class FrequencyCaps {
     public IObservable<bool> placementEnabledByCapping(AdPlacement placement) {
 
         var filteredPlacementsTriggered = placementsForCapping
-            .Select(l => l.Where(p => p == placement))
-            .Where(l => l.Count() > 0);
+            .Select(l => l.Where(p => p == placement));
 
         var countOfWatchedPlacements = filteredPlacementsTriggered.Select(watched => watched.Count());
 

@@ -27,7 +27,7 @@ public class FriendFarmerManager : MonoBehaviour {
     {
 
         m_queue.ObserveCountChanged().Where(count => count > 0).Where(_ => !m_friendInWorld.Value).Subscribe(_ => SetNextFriendID()).AddTo(this);
-        m_queue.ObserveCountChanged().Where(count => count > 0).Subscribe(_ => OnNewFriendAdded()).AddTo(this);
+        m_queue.ObserveAdd().Subscribe(_ => OnNewFriendAdded()).AddTo(this);
 
         m_friendInWorld.Where(inWorld => !inWorld).Subscribe(_ => SetNextFriendID()).AddTo(this);
 
@@ -35,7 +35,7 @@ public class FriendFarmerManager : MonoBehaviour {
         {
             PlotManager pm = plot.Value.GetComponent<PlotManager>();
             MakeFriendFarmerPanelObject(plot.Key, pm);
-            pm.State.FriendFarmers.ObserveCountChanged().Where(count => count > 0).SelectMany(_ => pm.State.FriendFarmers).Where(s => game.Player.FriendFarmers.ContainsKey(s)).Subscribe(s => {
+            pm.State.FriendFarmers.ObserveAdd().Select(e => e.Value).Where(s => game.Player.FriendFarmers.ContainsKey(s)).Subscribe(s => {
                 m_queue.Insert(0, new Tuple<string, string>(s, pm.Data.Name));
             }).AddTo(this);
 
@@ -147,6 +147,12 @@ public class FriendFarmerManager : MonoBehaviour {
             yield return new WaitForSeconds(1.5f);
             BoatAnimator.SetTrigger("BoatExit");
             yield return new WaitForSeconds(2f);
+            m_friendInWorld.Value = false;
+        }
+        else
+        {
+            // A friend let go meanwhile makes no visit; the next one is picked after the same wait.
+            yield return new WaitForSeconds(UnityEngine.Random.Range(waitMin, waitMax));
             m_friendInWorld.Value = false;
         }
     }

@@ -62,6 +62,7 @@ public class GameService : IInitializable {
         UICamera = GameObject.Find ("UI Camera").GetComponent<Camera> ();
 
         Farm = GameObject.Find ("Farm");
+        InternetConnectionAvailable.AddTo (Farm);
 
         m_prestigeDenominator = BigDouble.create (1, settings.PrestigePointFormulaDenominatorExp);
 

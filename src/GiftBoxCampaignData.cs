@@ -112,7 +112,7 @@ public class GiftBoxCampaignData {
     public static float parseCooldown(string raw) {
         float cooldown = 24f;
         try {
-            cooldown = float.Parse(raw);
+            cooldown = float.Parse(raw, System.Globalization.CultureInfo.InvariantCulture);
         }
         catch( Exception e ) {
             UnityEngine.Debug.Log("CampaignData - Failed to parse cooldown. " + e.Message);

@@ -35,7 +35,8 @@ public class IAPMenuItem : MonoBehaviour
 		PriceString.text = localization.Text("CODE.IapItem.Price.Text");
 		IAPs.ProductDataFetched
 			.Where(fetched => fetched)
-			.Subscribe(_ => { SetupIAPFromAppStore(); });
+			.Subscribe(_ => { SetupIAPFromAppStore(); })
+			.AddTo(this);
 	}
 
 	public void Buy()

@@ -1,7 +1,7 @@
 /*
  * Binds the game's services in Zenject and loads the player save, creating a fresh save when the
- * file is missing or unreadable. The encryptor is bound and resolved first because both reading
- * and writing the save go through it.
+ * file is missing or unreadable, an unreadable one being kept as saveGame.idl.bak. The encryptor
+ * is bound and resolved first because both reading and writing the save go through it.
  */
 using Zenject;
 using System;
@@ -48,6 +48,7 @@ public class InitializerInstaller : AbstractDependencyInstaller
 			return SaveLoad.JSONTOBaseData (save, new BaseData ());
 		} catch (Exception e) {
 			Debuggable.debug (this, "Caught serializationException: " + e.Message + " while reading save game. Resetting save.");
+			File.Copy (Application.persistentDataPath + "/saveGame.idl", Application.persistentDataPath + "/saveGame.idl.bak", true);
 			return createPlayer ();
 		}
 	}

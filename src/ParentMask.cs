@@ -47,11 +47,11 @@ public class ParentMask: MonoBehaviour  {
       var parentRect = parentTransform.rect;
       var pivot = myTransform.pivot;
 
-      // The child's offset from the parent's left or bottom edge becomes a fraction of the
-      // parent's size, is scaled to source pixels, and is added to the sprite's own origin in the
-      // texture.
-      rect.x = sourceRect.x + (myTransform.localPosition.x - parentRect.x - pivot.x * rect.width) / parentRect.width * sourceW;
-      rect.y = sourceRect.y + (myTransform.localPosition.y - parentTransform.rect.y - pivot.y * rect.height) / parentRect.height * sourceH;
+      // The offset of the child's own left or bottom edge from the parent's becomes a fraction of
+      // the parent's size, is scaled to source pixels, and is added to the sprite's own origin in
+      // the texture.
+      rect.x = sourceRect.x + (myTransform.localPosition.x - parentRect.x - pivot.x * myTransform.rect.width) / parentRect.width * sourceW;
+      rect.y = sourceRect.y + (myTransform.localPosition.y - parentTransform.rect.y - pivot.y * myTransform.rect.height) / parentRect.height * sourceH;
 
       // These clamps keep the origin inside the texture, and the next lines shrink the size so the
       // crop cannot run past the texture's far edge.

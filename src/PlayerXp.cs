@@ -20,13 +20,14 @@ public class PlayerXp {
       
         // The level is the number of leading thresholds at or below the experience, which relies
         // on the table being ascending. For example, with thresholds 0, 100 and 250 and xp 120,
-        // the level is 2, CurrentLevel is levels[1] (100) and NextLevel is levels[2] (250).
+        // the level is 2, CurrentLevel is levels[1] (100) and NextLevel is levels[2] (250). At or
+        // past the last threshold NextLevel stays the last level and the progress is full.
         PlayerLevel = player.Experience
             .Select(xp => levels.TakeWhile(xpLevel => xpLevel.level <= xp).ToArray().Length)
             .ToReactiveProperty();
 
         NextLevel = PlayerLevel
-            .Select(lvl => levels[lvl])
+            .Select(lvl => levels[Math.Min(lvl, levels.Count - 1)])
             .ToReactiveProperty();
 
         CurrentLevel = PlayerLevel
@@ -38,7 +39,7 @@ public class PlayerXp {
                 var currentXp = CurrentLevel.Value.level;
                 var nextXp = NextLevel.Value.level;
 
-                return (exp - currentXp) / (nextXp - currentXp);
+                return nextXp > currentXp ? (exp - currentXp) / (nextXp - currentXp) : 1f;
             });
     }
 }

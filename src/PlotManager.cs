@@ -566,7 +566,7 @@ public class PlotManager : UIBehaviour {
 			* (Big.BigDouble)(double)game.CurrentCashUpgrades.currentProfitMultiplier.Value
 			* (Big.BigDouble)(double)game.CurrentSeedUpgrades.currentProfitMultiplier.Value
 			* (Big.BigDouble)(long)game.Player.gemBonusMultiplier.Value
-			* (Big.BigDouble)(long)(1 + gacha.BonusPercentage(m_cardData)/100)).RoundSmall();
+			* (Big.BigDouble)(1 + gacha.BonusPercentage(m_cardData)/100.0)).RoundSmall();
 	}
 
 	public IObservable<bool> FarmerObs() {

@@ -55,7 +55,7 @@ public class RudolfManager : MonoBehaviour {
         .Subscribe(t => game.Player.RudolfTimer.Value = t)
         .AddTo(this);
 
-        NextPieceAvailable = game.Player.RudolfTimer.Select(timer => timer == 0).DistinctUntilChanged().ToReactiveProperty();
+        NextPieceAvailable = game.Player.RudolfTimer.Select(timer => timer == 0).DistinctUntilChanged().ToReactiveProperty().AddTo(this);
         sessionStart.CanGiveGachaGift
         .Where(_ => NextPieceAvailable.Value)
         .Where(_ => game.Player.MostPlotsUnlocked.Value >= 9)

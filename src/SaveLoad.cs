@@ -50,6 +50,7 @@ public class SaveLoad
 		catch(Exception exception)
 		{
 			Debuggable.debug (this, "Caugh serializationException: " + exception.Message + " while reading save game. Returning new player data.");
+			File.Copy(Application.persistentDataPath + "/saveGame.idl", Application.persistentDataPath + "/saveGame.idl.bak", true);
 			return JSONToPlayer (new JSONObject ());
 		}
 	}

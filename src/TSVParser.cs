@@ -34,6 +34,10 @@ public class TSVParser {
       // "b c", newline the row is a and b c.
       if (isQuoted) {
         wordEnd++;
+        // A carriage return before the newline still ends the row.
+        if (wordEnd < inputLength && input[wordEnd] == '\r') {
+          wordEnd++;
+        }
       }
       if (isRowEnd(input, wordEnd)) {
         // Trimming also strips a carriage return, so CRLF text yields the same fields.

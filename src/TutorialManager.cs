@@ -209,7 +209,7 @@ public class TutorialManager : MonoBehaviour
     {
         var currentGoalStep = game.Player.PlayerGoalStep.Where((currentStep) => { return currentStep != step; });
         var menuStates = game.UI.MenuOpen.CombineLatest(m_showingFinger, (m, f) => { return m && f && !game.UI.ToggleMenuOn.Value; }).Where((shouldHideDuringMenu) => { return shouldHideDuringMenu; }).Select((_) => { return "RemoveFinger"; }).Select(rm => Observable.Return(rm).Concat(game.UI.MenuOpen.Where(m => !m && m_showingFinger.Value).Select(_ => "ShowFinger"))).Switch().TakeUntil(currentGoalStep).ToReactiveProperty();
-        var showFinger = menuStates.Value == "RemoveFinger" ? Observable.Return("ShowFinger") : Observable.Empty<string>();
+        var showFinger = Observable.Return("ShowFinger").Where(_ => menuStates.Value == "RemoveFinger");
         menuStates.Concat(showFinger).Do(d => Debuggable.debugTMP(this, step + " DIPPA: " + d)).Subscribe(state =>
         {
             FingerAnimator.SetTrigger(state);

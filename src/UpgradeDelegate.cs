@@ -59,9 +59,10 @@ class UpgradeDelegate : IInitializable
              select mgrs(UpgradeContainer)).ToReactiveProperty();
 
         // Each add lets one more upgrade fall inside the shown window, and the last entry of the
-        // new window is the one not yet on screen; it is null once every upgrade is owned.
+        // new window is the one not yet on screen; it is null once fewer than UpgradesShown
+        // upgrades are left unowned, as they are all on screen already.
         UpgradeItems.ObserveAdd()
-			.Select(e => nextNotOwnedUpgradesList().LastOrDefault())
+			.Select(e => nextNotOwnedUpgradesList().ElementAtOrDefault(UpgradesShown - 1))
           	.Where(e => e != null)
 			.Subscribe(nxt => {
 				createListUpgradeItem(nxt);

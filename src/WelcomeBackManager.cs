@@ -115,6 +115,7 @@ public class WelcomeBackManager : MonoBehaviour
     public void FarmAwayButtonClicked()
     {
         game.UI.CloseWelcomeBackPopup("FarmAwayButton");
+        m_rollText = false;
         m_profitRollValue.Value = 0;
     }
 

@@ -216,7 +216,8 @@ public class loadingManager : MonoBehaviour {
 				var key = j.keys[i];
 				var value = JSONExtracting.asCustom<string>(j, key, raw => raw.str.Replace("\\t", "\t").Replace("\\n", "\n"), () => null);
 				if (value != null) dict.Add("Config/"+key, value);
-			} catch(Exception) {
+			} catch(Exception e) {
+				Debuggable.debug(j, "Skipped the config entry " + j.keys[i], e);
 			}
 		}
 		return dict;

@@ -103,6 +103,12 @@ public class AdTests
         player.MinutesInGame = 60;
         player.SessionNumber.Value++;
         Assert.True(enabled);
+
+        // At the cap, a new day's empty list of today's ads enables the placement again.
+        for (int i = 0; i < 10; i++) player.AdsWatched.Add(new AdHistory { placement = AdPlacement.cloud, time = now.AddMinutes(-6).Ticks });
+        Assert.False(enabled);
+        player.AdsWatched.Clear();
+        Assert.True(enabled);
     }
 
     [Fact]

@@ -1,6 +1,9 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -135,6 +138,23 @@ public class FriendTests : IDisposable
     }
 
     [Fact]
+    public void EachAddedFriendIsQueuedOnceAndVisitsGoOnAfterFriendsAreLetGo()
+    {
+        GameService game = Start();
+        PlotManager carrots = game.Plots["Carrots"].GetComponent<PlotManager>();
+        FriendFarmerManager manager = GameHost.Find("FriendFarmerManager").GetComponent<FriendFarmerManager>();
+        var queue = (ICollection)typeof(FriendFarmerManager).GetField("m_queue", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager);
+        game.AddFriendFarmer(Friend("601", "Ann"), carrots); // comes at once
+        game.AddFriendFarmer(Friend("602", "Bob"), carrots); // waits for Ann's visit
+        Assert.Equal(1, queue.Count);
+        // Bob is let go while waiting: when Ann has gone he makes no visit, and the next friend still comes.
+        Play.Cmd("call FriendFarmerManager FriendFarmerManager.SalariestNotPaid", "wait 10.5");
+        game.AddFriendFarmer(Friend("603", "Cid"), carrots);
+        Assert.Equal(0, queue.Count);
+        Assert.Empty(Play.Exceptions);
+    }
+
+    [Fact]
     public void LoginAsAnotherUserClearsTheOldUsersFriendFarmers()
     {
         GameService game = Start();
@@ -151,5 +171,11 @@ public class FriendTests : IDisposable
         game.AddFriendFarmer(Friend("601", "Ann"), cows);
         Play.Cmd("call FacebookManager FacebookManager.Logout", "call FacebookManager FacebookManager.LoginFromFarmersDialog", "wait 0.3");
         Assert.Single(game.Player.FriendFarmers); // the same user keeps them
+
+        // Another user's login after a logout fetches that user's own friend list.
+        File.WriteAllText(file, "{\"id\":\"701\",\"first_name\":\"Lee\",\"friends\":[{\"id\":\"702\",\"first_name\":\"Max\"}]}");
+        Play.Cmd("call FacebookManager FacebookManager.Logout", "call FacebookManager FacebookManager.LoginFromFarmersDialog", "wait 0.3");
+        Assert.Equal("701", game.Player.FBId);
+        Assert.Equal(new object[] { "702" }, Play.Get<FacebookService>().GetFriendsPlayingGame().Select(f => ((Dictionary<string, object>)f)["id"]));
     }
 }

@@ -54,6 +54,22 @@ public class GachaTests
     }
 
     [Fact]
+    public void AMaskedPieceShowsThePartOfThePictureUnderIt()
+    {
+        // A 400 × 200 frame over a 512 × 256 picture; a centred 100 × 100 piece whose left edge is 100 and bottom
+        // edge 50 from the frame's.
+        GameObject frame = new GameObject("frame", typeof(RectTransform));
+        ((RectTransform)frame.transform).sizeDelta = new Vector2(400, 200);
+        GameObject piece = new GameObject("piece", typeof(RectTransform), typeof(Image));
+        piece.transform.SetParent(frame.transform, false);
+        piece.transform.localPosition = new Vector3(-50, 0, 0);
+        piece.AddComponent<ParentMask>().sourceTexture.Value = Sprite.Create(new Texture2D(512, 256), new Rect(0, 0, 512, 256), new Vector2(0.5f, 0.5f));
+        Rect crop = piece.GetComponent<Image>().sprite.rect;
+        Assert.Equal(new[] { 128f, 64f, 128f, 128f }, new[] { crop.x, crop.y, crop.width, crop.height });
+        UnityEngine.Object.Destroy(frame);
+    }
+
+    [Fact]
     public void RandomPiecesFollowRarityWeightsAndUniqueOnesAreNew()
     {
         Play.Start();
@@ -104,6 +120,8 @@ public class GachaTests
         Assert.Equal(CardLevel.Bronze, card.AchievedLevel.Value);
         Assert.Equal(100, (int)Invoke(gacha, "BonusPercentage", card));
         Assert.True(carrots.profit(1000) == before * (Big.BigDouble)2);
+        Play.Get<GameSettings>().PercentBonusForBronze = 50; // a bonus below 100 % counts too
+        Assert.True(carrots.profit(1000) == before * (Big.BigDouble)1.5);
 
         // Platinum repeats: each full Platinum grid adds a platinum level and 100 %.
         card.CardLevels.Value = CardLevel.Platinum;

@@ -43,6 +43,10 @@ public class PlotTests
         Assert.Contains("HUD/money/moneyText: 1", GameHost.Show("HUD/money"));
         Assert.Equal("2", Text("HUD/PlayerXP_CurrentLevel"));
         Assert.Equal("10", Text("HUD/gems/gemText"));
+        player.Experience.Value = 2e12f; // past the last threshold (1e12): the last level, a full bar
+        Assert.Equal(10, Play.Get<GameService>().PlayerXp.PlayerLevel.Value);
+        Assert.Equal(1000000000000L, Play.Get<GameService>().PlayerXp.NextLevel.Value.level);
+        Assert.Equal(1f, GameHost.Find("HUD").GetComponent<UIManager>().PlayerXPSlider.value);
         Assert.Empty(Play.Exceptions);
     }
 

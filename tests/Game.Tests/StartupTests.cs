@@ -102,5 +102,6 @@ public class StartupTests
         Assert.Equal((BigDouble)0L, player.Money.Value);
         Assert.Contains(player.playerId, new EncryptorImpl().Decrypt(File.ReadAllText(Path.Combine(dir, "saveGame.idl"))));
         Assert.All(Play.Exceptions, l => Assert.Contains("while reading save game. Resetting save.", l));
+        Assert.Equal("garbage", File.ReadAllText(Path.Combine(dir, "saveGame.idl.bak"))); // kept, not overwritten
     }
 }

@@ -78,6 +78,12 @@ public class UpgradeTests
         // a row that comes in while the confirmation is closed finds it too
         Play.Cmd("call " + Office + "CashUpgradeContainer/UpgradeItem_player__1 CashUpgradeItemMgr.buy", "wait 0.1");
         Assert.Equal(20, GameHost.Find(Office + "CashUpgradeContainer").transform.childCount);
+
+        // With fewer than 20 left unowned, each is shown once.
+        UpgradeItem[] all = game.CashUpgradesForCurrentFarm().ToArray();
+        foreach (UpgradeItem item in all.Take(all.Length - 5).Where(i => !player.CashUpgradeItems.Contains(i))) player.CashUpgradeItems.Add(item);
+        Play.Cmd("wait 0.1");
+        Assert.Equal(5, GameHost.Find(Office + "CashUpgradeContainer").transform.childCount);
         Assert.Empty(Play.Exceptions);
     }
 
