@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 14: rain, sun and pay-day ads through the host's scenes; frequency caps; network weights; failed/skipped ads.
+// Rain, sun and pay-day ads through the host's scenes; frequency caps; network weights; failed/skipped ads.
 public class AdTests
 {
     // A player who played once and has these texts in the config cache (as a fetched remote config leaves them).

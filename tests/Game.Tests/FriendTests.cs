@@ -7,7 +7,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Issue 17: friend farmers through the social login, pay day, invites.
+// Friend farmers through the social login, pay day, invites.
 public class FriendTests : IDisposable
 {
     readonly string file = Path.Combine(Play.NewDataDir(), "player.json");

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 16: gacha boxes, puzzle pieces, cards, farm mastery, the gift campaign.
+// Gacha boxes, puzzle pieces, cards, farm mastery, the gift campaign.
 public class GachaTests
 {
     const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;

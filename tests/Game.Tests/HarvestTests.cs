@@ -6,7 +6,7 @@ using Big;
 using UnityEngine;
 using Xunit;
 
-// Issue 13: the harvest (prestige) through the host's scenes, offline progress and welcome back.
+// The harvest (prestige) through the host's scenes, offline progress and welcome back.
 public class HarvestTests
 {
     static readonly string[] Six = { "Carrots", "Cows", "Pigs", "Strawberries", "Blueberries", "Corn" };

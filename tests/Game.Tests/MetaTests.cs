@@ -9,7 +9,7 @@ using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 18: achievements, local notifications, the enable-notifications and review prompts, analytics.
+// Achievements, local notifications, the enable-notifications and review prompts, analytics.
 public class MetaTests
 {
     const string FirstThree = "CgkIoqDV5csfEAIQAQ", Millionaire = "CgkIoqDV5csfEAIQBA", Billionaire = "CgkIoqDV5csfEAIQBQ";

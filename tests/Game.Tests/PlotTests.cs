@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 11: buy a plot, farm and collect, level up, plant more (stacks and milestones).
+// Buy a plot, farm and collect, level up, plant more (stacks and milestones).
 public class PlotTests
 {
     static double D(BigDouble b) { return double.Parse(b.ToString(), CultureInfo.InvariantCulture); }

@@ -5,7 +5,7 @@ using Area730.Notifications;
 using UnityEngine;
 using Xunit;
 
-// Issue 19: settings, language, tutorial and goals, debug menu, back/quit, more games, autosave.
+// Settings, language, tutorial and goals, debug menu, back/quit, more games, autosave.
 public class SettingsTests
 {
     static GameService Game { get { return Play.Get<GameService>(); } }

@@ -5,7 +5,7 @@ using Prime31;
 using UnityEngine;
 using Xunit;
 
-// Issue 15: the gem shop, golden items and in-app purchases through the host's scenes.
+// The gem shop, golden items and in-app purchases through the host's scenes.
 public class ShopTests
 {
     static void AddGems(int times)

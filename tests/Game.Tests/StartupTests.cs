@@ -5,7 +5,7 @@ using Big;
 using UnityEngine;
 using Xunit;
 
-// J1 start-up: loading scene → Main, the save, the remote config channel and the force update.
+// Start-up: loading scene → Main, the save, the remote config channel and the force update.
 public class StartupTests
 {
     static BigDouble CowsPrice()

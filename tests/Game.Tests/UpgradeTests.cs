@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 12: cash and seed upgrades in the office (ImprovementManager, CashUpgradeItemMgr, the dangerous-seeds popup).
+// Cash and seed upgrades in the office (ImprovementManager, CashUpgradeItemMgr, the dangerous-seeds popup).
 public class UpgradeTests
 {
     const string Office = "ImprovementManager/";
