@@ -18,7 +18,7 @@ public class AnalyticsService : IInitializable
 	[Inject]
 	private FacebookService FBService;	
 	[Inject]
-	GachaService cacaService;
+	GachaService gachaService;
 	[Inject]
 	OmniataChannels omChannels;
     [Inject]
@@ -120,9 +120,9 @@ public class AnalyticsService : IInitializable
 		p.Add("Review_State", game.Player.ReviewState.Value.ToString() );
 		p.Add("Has_Reviewed", game.Player.HasReviewed.Value.ToString() );
 		p.Add("Notifications_Decided", game.Player.NotificationDecision.Value.ToString() );
-		p.Add("Collection_Level", cacaService.CurrentCollectionLevel.ToString() );
-		p.Add("Platinum_Level", cacaService.CurrentPlatinumLevel.ToString() );
-		p.Add("Collection_Progress", cacaService.CurrentLevelIngredients.Value.ToString() );
+		p.Add("Collection_Level", gachaService.CurrentCollectionLevel.ToString() );
+		p.Add("Platinum_Level", gachaService.CurrentPlatinumLevel.ToString() );
+		p.Add("Collection_Progress", gachaService.CurrentLevelIngredients.Value.ToString() );
 		p.Add("Unopened_Gacha", game.Player.UnopenedNormalGachaBoxes.Value.ToString() );
 		if( Application.genuineCheckAvailable ) {
 			p.Add( "AppGenuine", Application.genuine.ToString() );
@@ -175,10 +175,10 @@ public class AnalyticsService : IInitializable
 				game.Player.MostPlotsUnlocked.Value = Math.Max(game.UnlockedPlots.Count, game.Player.MostPlotsUnlocked.Value);
 			}).AddTo(root);
 		
-		game.Income.Where(fundsGained => fundsGained.c == GameService.CurrencyType.gem)
+		game.Income.Where(fundsGained => fundsGained.currency == GameService.CurrencyType.gem)
 			.Subscribe(fundsGained => { trackEvent( "Gem_Income", fundsGained.asDictionary(), (float)fundsGained.funds.numerator ); })
 			.AddTo(root);
-		game.Spend.Where(fundsSpent => fundsSpent.c == GameService.CurrencyType.gem)
+		game.Spend.Where(fundsSpent => fundsSpent.currency == GameService.CurrencyType.gem)
 			.Subscribe(fundsSpent => { trackEvent( "Gem_Spend", fundsSpent.asDictionary(), (float)fundsSpent.price.numerator ); })
 			.AddTo(root);
 
@@ -211,7 +211,7 @@ public class AnalyticsService : IInitializable
 		}
 		FBService.FBAppInviteSuccess.Skip(1)
 			.Subscribe( response => { trackEvent("Friend_Invited", new Dictionary<string, string>(){{ "Invite_Type", "FB_AppInvite" }, { "Response", response }}); } ).AddTo(root);
-		FBService.FBAppInviteCallack.Skip(1)
+		FBService.FBAppInviteCallback.Skip(1)
 			.Subscribe( response => { trackEvent("Friend_InviteCallback", new Dictionary<string, string>(){{ "Response", response }}); } ).AddTo(root);
 		FBService.FBAppInviteAttempt.Skip(1)
 			.Subscribe( type => { trackEvent("Friend_InviteAttempt", new Dictionary<string, string>(){{ "Invite_Type", type }}); } ).AddTo(root);
@@ -228,13 +228,13 @@ public class AnalyticsService : IInitializable
 
 		m_gm.NewGachaBoxes
 			.Subscribe( newBox => { trackEvent("GachaBoxGained", newBox.asDictionary()); } ).AddTo(root);
-		cacaService.AddedPieces
+		gachaService.AddedPieces
 			.Subscribe( added => { trackEvent("NewPuzzlePiece", added.asDictionary()); } ).AddTo(root);
-		cacaService.DuplicatePieces
+		gachaService.DuplicatePieces
 			.Subscribe( dup => { trackEvent("DuplicatePieces", dup.asDictionary()); } ).AddTo(root);
-		cacaService.CurrentCollectionLevel.Skip(1)
+		gachaService.CurrentCollectionLevel.Skip(1)
 			.Subscribe( level => { trackEvent("NewCollectionLevel", new Dictionary<string, string>(){{ "New_Collection_level", level.ToString() }}); } ).AddTo(root);
-		cacaService.CurrentPlatinumLevel.Skip(1)
+		gachaService.CurrentPlatinumLevel.Skip(1)
 			.Subscribe( level => { trackEvent("NewPlatinumLevel", new Dictionary<string, string>(){{ "New_Plat_level", level.ToString() }}); } ).AddTo(root);
 		game.Player.CardDatas.ToList().ForEach ( card => {
 			card.CardLevels.Skip(1)

@@ -30,7 +30,7 @@ public class AdWatched
 public class FundsSpent
 {
 	public Big.BigDouble price;
-	public GameService.CurrencyType c;
+	public GameService.CurrencyType currency;
 	public string spendType;
 	public string spendDetail;
 
@@ -39,7 +39,7 @@ public class FundsSpent
 		return new Dictionary<string, string>
 		{
 			{ "SpendAmount", price.ToString() },
-			{ "SpendCurrency", c.ToString() },
+			{ "SpendCurrency", currency.ToString() },
 			{ "SpendType", spendType },
 			{ "SpendDetail", spendDetail }
 		};
@@ -49,7 +49,7 @@ public class FundsSpent
 public class FundsGained
 {
 	public Big.BigDouble funds;
-	public GameService.CurrencyType c;
+	public GameService.CurrencyType currency;
 	public string incomeType;
 	public string incomeDetail;
 
@@ -58,7 +58,7 @@ public class FundsGained
 		return new Dictionary<string, string>
 		{
 			{ "IncomeAmount", funds.ToString() },
-			{ "IncomeCurrency", c.ToString() },
+			{ "IncomeCurrency", currency.ToString() },
 			{ "IncomeType", incomeType },
 			{ "IncomeDetail", incomeDetail }
 		};

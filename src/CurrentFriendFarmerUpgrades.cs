@@ -11,10 +11,10 @@ public class CurrentFriendFarmerUpgrades {
     public CurrentFriendFarmerUpgrades(GameService g, ReactiveCollection<string> friendFarmers, string plotName) {
         ffs = friendFarmers;
         game = g;
-        currentProfitBonusMultiplier = additiveMultipliergeByType();
+        currentProfitBonusMultiplier = additiveMultiplier();
     }
 
-    ReactiveProperty<float> additiveMultipliergeByType() {
+    ReactiveProperty<float> additiveMultiplier() {
 
         return ffs.ObserveCountChanged(true).Select(
             l => ffs

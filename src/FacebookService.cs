@@ -77,7 +77,7 @@ public class FacebookService : IInitializable {
     /// Receives every non-null invite result string, while FBAppInviteSuccess receives only the
     /// success strings.
     /// </summary>
-    public ReactiveProperty<string> FBAppInviteCallack = new ReactiveProperty<string>("none");
+    public ReactiveProperty<string> FBAppInviteCallback = new ReactiveProperty<string>("none");
     public ReactiveProperty<string> FBAppInviteSuccess = new ReactiveProperty<string>("none");
 
 
@@ -338,7 +338,7 @@ public class FacebookService : IInitializable {
 	//When app invite is complete set the result
 	protected void HandleResult(IResult result)
 	{
-		// A null result returns before FBAppInviteCallack is set, so its observers see no change.
+		// A null result returns before FBAppInviteCallback is set, so its observers see no change.
 		if (result == null)
 		{
 			LastResponse = "Null Response";
@@ -365,7 +365,7 @@ public class FacebookService : IInitializable {
 			LastResponse = "Empty Response\n";
 		}
 
-        FBAppInviteCallack.Value=LastResponse;
+        FBAppInviteCallback.Value=LastResponse;
 	}
 
 	//Get all players playing the f2p farmers game that the logged in user has on the friend list

@@ -11,7 +11,7 @@ public class GachaBoxManager : MonoBehaviour
 {
     #region Reactive State and DI
     [Inject] GameInstantiator inst;
-    [Inject] GameService g;
+    [Inject] GameService game;
     [Inject] AdService ads;
     [Inject] GachaService gacha;
     [Inject] LocalizationService localization;
@@ -111,37 +111,37 @@ public class GachaBoxManager : MonoBehaviour
     #region Reactive Unity Loop
     private void Start()
     {
-		g.Player.CoinGachaPrice
+		game.Player.CoinGachaPrice
             .Subscribe(price => NextCoinPurchasePriceText.text = BigString.ToString(price, 2))
 			.AddTo(this);
 
         ads.AdsWatched
-            .Where(_ => g.Player.MostPlotsUnlocked.Value >= g.minPlotsUnlockedForBoxes)
+            .Where(_ => game.Player.MostPlotsUnlocked.Value >= game.minPlotsUnlockedForBoxes)
             .Subscribe(ad => NewAdWatched(ad.placement.ToString()))
             .AddTo(this);
 
-        g.UI.CollectSwipes
+        game.UI.CollectSwipes
             .Skip(1)
-            .Where(_ => g.Player.MostPlotsUnlocked.Value >= g.minPlotsUnlockedForBoxes)
+            .Where(_ => game.Player.MostPlotsUnlocked.Value >= game.minPlotsUnlockedForBoxes)
             .Subscribe(plot => NewCollectionSwipe(plot))
 			.AddTo(this);
 
-        g.UI.HarvestSwipes
+        game.UI.HarvestSwipes
             .Skip(1)
-            .Where(_ => g.Player.MostPlotsUnlocked.Value >= g.minPlotsUnlockedForBoxes)
+            .Where(_ => game.Player.MostPlotsUnlocked.Value >= game.minPlotsUnlockedForBoxes)
             .Subscribe(plot => NewHarvestSwipe(plot))
             .AddTo(this);
 
         NewGachaBoxes
 			.Where(box => box.BoxType == GachaBoxManager.eBoxType.normal)
 			.Subscribe(box => {
-				g.Player.UnopenedNormalGachaBoxes.Value++;
+				game.Player.UnopenedNormalGachaBoxes.Value++;
 			}).AddTo(this);
 
         NewGachaBoxes
             .Where(box => box.GainType != eGainType.gemPurchase)
 			.Subscribe(box => {
-                g.UI.MakeShoeboxNotificationBannerObject(localization.Text("CODE.ShoeboxFound.Text"));
+                game.UI.MakeShoeboxNotificationBannerObject(localization.Text("CODE.ShoeboxFound.Text"));
 			}).AddTo(this);
 
 		NewGachaBoxes
@@ -150,32 +150,32 @@ public class GachaBoxManager : MonoBehaviour
 				InstantiateBoxToPlot(box);
 			}).AddTo(this);
             
-		g.Player.MostPlotsUnlocked
-            .CombineLatest(g.Player.UnopenedNormalGachaBoxes, (_, boxes) => boxes)
+		game.Player.MostPlotsUnlocked
+            .CombineLatest(game.Player.UnopenedNormalGachaBoxes, (_, boxes) => boxes)
 			.Select(boxes => boxes > 0)
 			.Subscribe(boxesAvailable => {
-				UnopenedBoxes_OfficeButton.SetActive(g.Player.MostPlotsUnlocked.Value >= 9 && boxesAvailable);
-				GachaOpenContainer.SetActive(g.Player.MostPlotsUnlocked.Value >= 9 || boxesAvailable);
-				g.UI.ShowPlotDiscStateOffice.Value = (g.Player.MostPlotsUnlocked.Value >= 9 || boxesAvailable);
-				NoMoreBoxesButton.SetActive(!boxesAvailable && !(g.Player.MostPlotsUnlocked.Value < 9));
-				BoxesToOpenButton.SetActive(boxesAvailable && !(g.Player.MostPlotsUnlocked.Value < 9));
-                BoxesToOpenBeforeMasteryUnlockedButton.SetActive(boxesAvailable && g.Player.MostPlotsUnlocked.Value < 9);
+				UnopenedBoxes_OfficeButton.SetActive(game.Player.MostPlotsUnlocked.Value >= 9 && boxesAvailable);
+				GachaOpenContainer.SetActive(game.Player.MostPlotsUnlocked.Value >= 9 || boxesAvailable);
+				game.UI.ShowPlotDiscStateOffice.Value = (game.Player.MostPlotsUnlocked.Value >= 9 || boxesAvailable);
+				NoMoreBoxesButton.SetActive(!boxesAvailable && !(game.Player.MostPlotsUnlocked.Value < 9));
+				BoxesToOpenButton.SetActive(boxesAvailable && !(game.Player.MostPlotsUnlocked.Value < 9));
+                BoxesToOpenBeforeMasteryUnlockedButton.SetActive(boxesAvailable && game.Player.MostPlotsUnlocked.Value < 9);
 			})
 			.AddTo(this);
 
-		g.Player.UnopenedNormalGachaBoxes
+		game.Player.UnopenedNormalGachaBoxes
 			.SubscribeToText(UnopenedBoxesText)
 			.AddTo(this);
 
-        g.Player.UnopenedNormalGachaBoxes
+        game.Player.UnopenedNormalGachaBoxes
             .SubscribeToText(UnopenedBoxesBeforeMasteryUnlockedText)
             .AddTo(this);
 
-        g.Player.UnopenedNormalGachaBoxes
+        game.Player.UnopenedNormalGachaBoxes
             .SubscribeToText(UnopenedBoxes_OfficeButtonText)
             .AddTo(this);
 
-        g.Player.MostPlotsUnlocked
+        game.Player.MostPlotsUnlocked
             .Select(unlocked => unlocked >= 9)
 			.Subscribe(showMastery => {
                 MasteryContentPane.SetActive(showMastery);
@@ -185,10 +185,10 @@ public class GachaBoxManager : MonoBehaviour
 			})
 			.AddTo(this);
 
-		var coinPurchaseInitPrice = BigDouble.create(1, g.settings.MinimumExponentForCashGachaPurchase);
-		g.Player.CoinGachaPrice.Value = BigDouble.Max(g.Player.CoinGachaPrice.Value, coinPurchaseInitPrice);
-		g.Player.Money
-			.CombineLatest(g.Player.CoinGachaPrice, (money, price) => {
+		var coinPurchaseInitPrice = BigDouble.create(1, game.settings.MinimumExponentForCashGachaPurchase);
+		game.Player.CoinGachaPrice.Value = BigDouble.Max(game.Player.CoinGachaPrice.Value, coinPurchaseInitPrice);
+		game.Player.Money
+			.CombineLatest(game.Player.CoinGachaPrice, (money, price) => {
 				return money >= price;
 			})
 			.Subscribe(buyable => {
@@ -201,13 +201,13 @@ public class GachaBoxManager : MonoBehaviour
         gacha.DuplicatePieces.Subscribe(
             p => SetupPuzzlePieceForSequence(p, true)).AddTo(this);
 
-		m_totalPlots = g.PlotData.NameToData.Keys.Count();
+		m_totalPlots = game.PlotData.NameToData.Keys.Count();
 
 		bindMonitorCurrentCardLevel();
 
-        Transform canvas = g.UI.transform.Find("objectPools/shoeBoxAnim");
+        Transform canvas = game.UI.transform.Find("objectPools/shoeBoxAnim");
 		m_shoeBoxAnimPooler = new PoolManager(ShoeBoxAnim, 3, inst, canvas, true);
-		Transform canvas2 = g.UI.transform.Find("objectPools/shoeBoxCollectables");
+		Transform canvas2 = game.UI.transform.Find("objectPools/shoeBoxCollectables");
 		m_shoeBoxCollectablePooler = new PoolManager(ShoeBoxSlerp, 3, inst, canvas2, true);
 	}
     #region Bindings For Current Level UI
@@ -243,7 +243,7 @@ public class GachaBoxManager : MonoBehaviour
             .Subscribe(l => CurrentPlatinumLevelText.text = ""+l)
             .AddTo(this);
         
-		var amountText = g.Player.MostPlotsUnlocked
+		var amountText = game.Player.MostPlotsUnlocked
             .Select(c => {
                 return (c < 9) ? (IObservable<int>)Observable.Return(c) : 
                                             gacha.CurrentLevelIngredients; 
@@ -299,14 +299,14 @@ public class GachaBoxManager : MonoBehaviour
     #region Pool and Shuttle Opening Boxes from Swipes
     void InstantiateBoxToPlot(BoxGained box)
     {
-        if  (!g.Plots.ContainsKey(box.GainDetail))
+        if  (!game.Plots.ContainsKey(box.GainDetail))
             return;
         
         var clone = m_shoeBoxAnimPooler.GetPooledObject();
 		if (clone == null)
 			return;
         
-		Vector3 worldPos = g.UICamera.ViewportToWorldPoint(Camera.main.WorldToViewportPoint(g.Plots[box.GainDetail].transform.position));
+		Vector3 worldPos = game.UICamera.ViewportToWorldPoint(Camera.main.WorldToViewportPoint(game.Plots[box.GainDetail].transform.position));
         clone.transform.position = new Vector3(worldPos.x, worldPos.y, -5);
 		clone.SetActive(true);
 
@@ -336,7 +336,7 @@ public class GachaBoxManager : MonoBehaviour
 
     public void OpenGachaBox()
     {
-        var androidBack = g.UI.BackButton.gameObject.GetComponent<AndroidBackButton>();
+        var androidBack = game.UI.BackButton.gameObject.GetComponent<AndroidBackButton>();
         androidBack.enabled = false;
 
         gacha.OpenGachaBox();
@@ -345,9 +345,9 @@ public class GachaBoxManager : MonoBehaviour
     void SetupPuzzlePieceForSequence(UnlockPiece p,
                                      bool duplicate = false)
     {
-        if (g.settings.DebugBuild && g.settings.SkipGachaBoxSequence)
+        if (game.settings.DebugBuild && game.settings.SkipGachaBoxSequence)
         {
-            var androidBack = g.UI.BackButton.gameObject.GetComponent<AndroidBackButton>();
+            var androidBack = game.UI.BackButton.gameObject.GetComponent<AndroidBackButton>();
             androidBack.enabled = true;
             return;
         }
@@ -451,17 +451,17 @@ public class GachaBoxManager : MonoBehaviour
         var card = m_currentPuzzleCard.GetComponent<CardManager>();
         card.data.UnlockedPieces.Add(p.Position);
 
-        var cardData = g.Player.CardDatas.First(d => d.IngredientName==p.IngredientName);
+        var cardData = game.Player.CardDatas.First(d => d.IngredientName==p.IngredientName);
 
         if (duplicate)
         {
             PuzzleDuplicatePieceDiscoveredEffect.SetActive(true);
-            g.GainFunds(new BigDouble(1), GameService.CurrencyType.gem, "Duplicate piece", "Gacha Sequence");
+            game.GainFunds(new BigDouble(1), GameService.CurrencyType.gem, "Duplicate piece", "Gacha Sequence");
         }else if (p.PreviousLevel != cardData.CardLevels.Value)
         {
             if (cardData.CardLevels.Value == CardLevel.Bronze)
             {
-                var plot = g.PlotData.NameToData[p.IngredientName];
+                var plot = game.PlotData.NameToData[p.IngredientName];
                 var name = localization.Text(plot.NameKey());
                 var str = localization.Text("CODE.FarmMastery.CropNameDiscovered.text", name);
                 CropDiscoveredText.text = str;
@@ -469,7 +469,7 @@ public class GachaBoxManager : MonoBehaviour
             }
             else
             {
-                var plot = g.PlotData.NameToData[p.IngredientName];
+                var plot = game.PlotData.NameToData[p.IngredientName];
                 var name = localization.Text(plot.NameKey());
                 var str = localization.Text("CODE.FarmMastery.CropNameLevelUp.text", name);
                 CropLevelUpText.text = str;
@@ -496,7 +496,7 @@ public class GachaBoxManager : MonoBehaviour
             }
             else
             {
-                var plot = g.PlotData.NameToData[p.IngredientName];
+                var plot = game.PlotData.NameToData[p.IngredientName];
                 var name = localization.Text(plot.NameKey());
                 var str = localization.Text("CODE.FarmMastery.CropNameFound.text", name);
                 CropPieceFoundText.text = str;
@@ -541,8 +541,8 @@ public class GachaBoxManager : MonoBehaviour
     #region Gain Gacha Boxes From Types
     public void NewPurchaseWithGems(string productID)
     {
-        g.UI.MakeShoeboxNotificationBannerObject(localization.Text("boots.purchaseThankYou07"));
-		for (var i = 0; i < g.settings.GachaBoxesWithGemPurchase; i++)
+        game.UI.MakeShoeboxNotificationBannerObject(localization.Text("boots.purchaseThankYou07"));
+		for (var i = 0; i < game.settings.GachaBoxesWithGemPurchase; i++)
 		{
 			NewGachaBoxes.Value = new BoxGained(1, eBoxType.normal, eGainType.gemPurchase, productID);
 		}
@@ -550,21 +550,21 @@ public class GachaBoxManager : MonoBehaviour
 
     public void NewPurchaseWithCoins()
     {
-        var success = g.SpendFunds(g.Player.CoinGachaPrice.Value,
+        var success = game.SpendFunds(game.Player.CoinGachaPrice.Value,
                                     GameService.CurrencyType.coin, "Gacha",
-                                    BigString.ToString(g.Player.CoinGachaPrice.Value, 2));
+                                    BigString.ToString(game.Player.CoinGachaPrice.Value, 2));
 
         if (!success)
             return;
 
-		NewGachaBoxes.Value = new BoxGained(1, eBoxType.normal, eGainType.coinPurchase, "Gacha_"+BigString.ToString(g.Player.CoinGachaPrice.Value, 2));
-		g.Player.CoinGachaPrice.Value *= g.settings.CoinGachaMultiplier;
+		NewGachaBoxes.Value = new BoxGained(1, eBoxType.normal, eGainType.coinPurchase, "Gacha_"+BigString.ToString(game.Player.CoinGachaPrice.Value, 2));
+		game.Player.CoinGachaPrice.Value *= game.settings.CoinGachaMultiplier;
 	}
 
 	public void NewCollectionSwipe(string plotID)
     {
 		double chance = GachaService.RandomDouble(0,1.0); 
-		if (g.settings.GachaBoxOnCollectSwipeChance > chance)
+		if (game.settings.GachaBoxOnCollectSwipeChance > chance)
 		{
 			NewGachaBoxes.Value = new BoxGained(1, eBoxType.normal, eGainType.collectionSwipe, plotID);
 		}
@@ -573,7 +573,7 @@ public class GachaBoxManager : MonoBehaviour
 	public void NewHarvestSwipe(string plotID)
 	{
 		double chance = GachaService.RandomDouble(0,1.0); 
-		if (g.settings.GachaBoxOnHarvestSwipeChance > chance)
+		if (game.settings.GachaBoxOnHarvestSwipeChance > chance)
 		{
 			NewGachaBoxes.Value = new BoxGained(1, eBoxType.normal, eGainType.harvestSwipe, plotID);
 		}
@@ -582,7 +582,7 @@ public class GachaBoxManager : MonoBehaviour
 	public void NewAdWatched(string placement)
 	{
 		double chance = GachaService.RandomDouble(0,1.0); 
-		if (g.settings.GachaBoxOnAdWatchedChance > chance)
+		if (game.settings.GachaBoxOnAdWatchedChance > chance)
 		{
 			NewGachaBoxes.Value = new BoxGained(1, eBoxType.normal, eGainType.ad, placement);
 		}

@@ -34,7 +34,7 @@ public class Range<T> where T : IComparable<T> {
 
 class GachaService {
 	[Inject] GameSettings gameSettings;
-	[Inject] GameService g;
+	[Inject] GameService game;
 	[Inject("Root")] GameObject root;
 	List<Tuple<Range<int>, string>> PlotRandomizer = new List<Tuple<Range<int>, string>>();
 
@@ -52,7 +52,7 @@ class GachaService {
 	static readonly object syncLockDouble = new object();
 	[PostInject]
 	void Init() {
-		foreach(KeyValuePair<string, PlotData> plotData in g.PlotData.NameToData) {
+		foreach(KeyValuePair<string, PlotData> plotData in game.PlotData.NameToData) {
 			int min = this.PlotRandomizer.Count > 0 ? this.PlotRandomizer.Last().Item1.Maximum + 1 : 1;
 		    int max = min + RarityToWeight(plotData.Value.Rarity) - 1;
 			Range<int> range = new Range<int>() { Minimum = min, Maximum = max};
@@ -69,7 +69,7 @@ class GachaService {
 	}
 
 	void bindCurrentCollectionLevels() {
-		CurrentCollectionLevel = g.Player.CardDatas
+		CurrentCollectionLevel = game.Player.CardDatas
 			.Select(d => d.CardLevels)
 			.CombineLatest()
 			.Select(levels => levels.Aggregate(CardLevel.Platinum, (a, l) => (int)l < (int)a ? l: a))
@@ -78,7 +78,7 @@ class GachaService {
 	void bindCurrentLevelIngredients() {
 		CurrentLevelIngredients = CurrentCollectionLevel
 			.CombineLatest(CurrentPlatinumLevel, (collectionLevel, platinumLevel) => 
-				g.Player.CardDatas.Select(d => 
+				game.Player.CardDatas.Select(d => 
 					d.CardLevels.CombineLatest(d.PlatinumLevels, (l, p) => (int)l > (int)collectionLevel || (l == CardLevel.Platinum && p > platinumLevel))
 				).CombineLatest()
 				.Select(levels => levels.Where(l => l == true).Count())
@@ -89,7 +89,7 @@ class GachaService {
 		CurrentPlatinumLevel = CurrentCollectionLevel
 			.Where(l => l == CardLevel.Platinum)
 			.Take(1)
-			.Select(collectionLevel => g.Player.CardDatas
+			.Select(collectionLevel => game.Player.CardDatas
 				.Select(d => d.PlatinumLevels)
 				.CombineLatest()
 				.Select(levels => levels.Min())
@@ -98,11 +98,11 @@ class GachaService {
 	}
 
 	void bindCreatePlotDataForUnlocked() {
-		g.Player.CardDatas.ToList().ForEach(cd => 
+		game.Player.CardDatas.ToList().ForEach(cd => 
 			cd.CardLevels
 				.Where(l => l == CardLevelExt.Next(CardLevel.Locked))
 				.Take(1)
-				.Where(_ => !g.Player.FarmState.Keys.Contains(cd.IngredientName)) 
+				.Where(_ => !game.Player.FarmState.Keys.Contains(cd.IngredientName)) 
 				.Subscribe(__ =>{
 					NewPlotFound(cd);
 				}).AddTo(root)
@@ -127,16 +127,16 @@ class GachaService {
 	}
 
 	void NewPlotFound(CardData cd) {
-		g.Player.FarmState[cd.IngredientName] = new PlotState(cd.IngredientName, 1.0f);
+		game.Player.FarmState[cd.IngredientName] = new PlotState(cd.IngredientName, 1.0f);
 		bool isDefault = false;
 		for (int i = 1; i < 10; i++) {
-			if(g.PlotData.getDefaultPlotNameForPosition(i) == cd.IngredientName) {
+			if(game.PlotData.getDefaultPlotNameForPosition(i) == cd.IngredientName) {
 				isDefault = true;
 				break;
 			}
 		}
 		if(!isDefault) {
-			g.Player.NonDefaultPlotsDiscoveredThisSeason.Add(cd.IngredientName);
+			game.Player.NonDefaultPlotsDiscoveredThisSeason.Add(cd.IngredientName);
 		}
 	}
 
@@ -147,8 +147,8 @@ class GachaService {
 			.Where(p => p.PreviouslyUnlocked.Contains(p.Position));
 
 		AddedPieces.Subscribe(p => {
-			g.UI.StartGachaSequence();
-			CardData cd = g.Player.CardDatas.First(d => d.IngredientName == p.IngredientName);
+			game.UI.StartGachaSequence();
+			CardData cd = game.Player.CardDatas.First(d => d.IngredientName == p.IngredientName);
 			cd.UnlockedPieces.Add(p.Position);
 			Debuggable.debug(this, "Got a pieces for " + cd.IngredientName + "_" + cd.CardLevels.Value.ToString()
 				+ cd.UnlockedPieces.Count + " >= " + cardGridMaxAmount(cd.CardLevels.Value));
@@ -164,18 +164,18 @@ class GachaService {
 			}
 		}).AddTo(root);
 		DuplicatePieces.Subscribe(p => {
-			g.UI.StartGachaSequence();
+			game.UI.StartGachaSequence();
 		}).AddTo(root);
 	}
 
 	int RarityToWeight(PlotRarity r) {
 		switch(r) {
-			case PlotRarity.common:    return g.settings.PieceWeightCommon;
-			case PlotRarity.uncommon:  return g.settings.PieceWeightUncommon;
-			case PlotRarity.rare:      return g.settings.PieceWeightRare;
-			case PlotRarity.legendary: return g.settings.PieceWeightLegendary;
+			case PlotRarity.common:    return game.settings.PieceWeightCommon;
+			case PlotRarity.uncommon:  return game.settings.PieceWeightUncommon;
+			case PlotRarity.rare:      return game.settings.PieceWeightRare;
+			case PlotRarity.legendary: return game.settings.PieceWeightLegendary;
 			default:
-				return g.settings.PieceWeightCommon;
+				return game.settings.PieceWeightCommon;
 		}
 	}
 
@@ -197,9 +197,9 @@ class GachaService {
 	}
 
 	public void OpenGachaBox() {
-		if(g.Player.UnopenedNormalGachaBoxes.Value > 0) {
+		if(game.Player.UnopenedNormalGachaBoxes.Value > 0) {
 
-			g.Player.UnopenedNormalGachaBoxes.Value --;
+			game.Player.UnopenedNormalGachaBoxes.Value --;
 			UnlockedPieces.Value = RandomizePiece();
 		}
 	}
@@ -207,7 +207,7 @@ class GachaService {
 	public bool BuyUniquePiece()
 	{
 		UnlockPiece unique = RandomizePiece(0, true);
-		(g.UI.BackButton.gameObject.GetComponent<AndroidBackButton> () as AndroidBackButton).enabled = false;
+		(game.UI.BackButton.gameObject.GetComponent<AndroidBackButton> () as AndroidBackButton).enabled = false;
 		if(unique != null) {
 			UnlockedPieces.Value = unique;
 			return true;
@@ -222,7 +222,7 @@ class GachaService {
 		string plotName = this.PlotRandomizer.First(entry => entry.Item1.ContainsValue(randomNumber)).Item2;
 		
 		int pieceRandomNum = 0;
-		var card = g.Player.CardDatas.First(d => plotName == d.IngredientName);
+		var card = game.Player.CardDatas.First(d => plotName == d.IngredientName);
 		int gridSize = cardGridSize(card.CardLevels.Value);
 		int gridMax = gridSize * gridSize;
 	    pieceRandomNum = RandomNumber(0, gridMax);
@@ -235,7 +235,7 @@ class GachaService {
 			}
 		}
 
-		if ((g.settings.GachaAlwaysFits && g.settings.DebugBuild) && (triedTimes < 200) && card.UnlockedPieces.ToList().Contains(pieceRandomNum)) {
+		if ((game.settings.GachaAlwaysFits && game.settings.DebugBuild) && (triedTimes < 200) && card.UnlockedPieces.ToList().Contains(pieceRandomNum)) {
 			return RandomizePiece(triedTimes + 1);
 		}
 

@@ -577,7 +577,7 @@ public class GameService : IInitializable {
 
             Spend.Value = new FundsSpent {
                 price = price,
-                    c = c,
+                    currency = c,
                     spendType = spendType,
                     spendDetail = spendDetail
             };
@@ -604,7 +604,7 @@ public class GameService : IInitializable {
 
         Income.Value = new FundsGained {
             funds = funds,
-                c = c,
+                currency = c,
                 incomeType = incomeType,
                 incomeDetail = incomeDetail
         };

@@ -20,7 +20,7 @@ public class PlotManager : UIBehaviour {
 	private GachaService gacha;
 
 	private ReactiveProperty<int> m_harvestingState = new ReactiveProperty<int>();
-	private int m_harvestinSteps = 5;
+	private int m_harvestingSteps = 5;
 	public ReactiveProperty<bool> Harvesting = new ReactiveProperty<bool>();
 
 	public float plotHarvestedClipDelay = 0.2f;
@@ -209,7 +209,7 @@ public class PlotManager : UIBehaviour {
 			HarvestCrop();
 		}).AddTo(this);
 
-		this.m_harvestingState.Where(state => state > 0 && state < m_harvestinSteps).Subscribe(_ => {
+		this.m_harvestingState.Where(state => state > 0 && state < m_harvestingSteps).Subscribe(_ => {
 			SlerpParticlesToWorld(m_collectableParticle, m_hm.TractorKartPos, m_hm.TractorAnimator, "Tractorhit");
 		}).AddTo(this);
 	}
@@ -374,7 +374,7 @@ public class PlotManager : UIBehaviour {
 
 	public void StartHarvest() {
 		Harvesting.Value = true;
-		m_harvestingState.Value = m_harvestinSteps;
+		m_harvestingState.Value = m_harvestingSteps;
 	}
 
 	public void AddToProduction(float amount) { 

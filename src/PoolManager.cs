@@ -4,14 +4,14 @@ using System.Collections.Generic;
 public class PoolManager {
 
     private List<GameObject> m_objects;
-    private GameObject m_obj;
+    private GameObject m_prefab;
     private bool m_allowGrowth;
     private GameInstantiator m_inst;
     private Transform m_parent;
 
     public PoolManager(GameObject prefab, int amount, GameInstantiator inst, Transform parent, bool allowGrowth = true) {
         m_objects = new List<GameObject>();
-        m_obj = prefab;
+        m_prefab = prefab;
         m_allowGrowth = allowGrowth;
         m_inst = inst;
         m_parent = parent;
@@ -33,7 +33,7 @@ public class PoolManager {
         }
 
         if(m_allowGrowth) {
-            GameObject obj = m_inst.Instantiate(m_obj);
+            GameObject obj = m_inst.Instantiate(m_prefab);
             obj.transform.SetParent(m_parent, false);
             obj.SetActive(false);
             m_objects.Add(obj);
