@@ -78,8 +78,8 @@ public class AchievementService : IInitializable
 
         var achievements = data.Select(line => {
             return new BootAchievement(
-                s: line[2],
-                d: AchievementData.parseAchievement(line[0])
+                achievementId: line[2],
+                data: AchievementData.parseAchievement(line[0])
             );
         });
 
@@ -278,8 +278,8 @@ public class BootAchievement {
     public string id;
     public AchievementData Data;
 
-    public BootAchievement(string s, AchievementData d) {
-        id = s;
-        Data = d;
+    public BootAchievement(string achievementId, AchievementData data) {
+        id = achievementId;
+        Data = data;
     }
 }

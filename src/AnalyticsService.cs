@@ -307,12 +307,12 @@ public class AnalyticsService : IInitializable
 	void logPurchaseEvent(IAPTransactionState iapComplete) {
 		game.Player.PurchasesMade++;
 		trackEvent("IAP_Complete", iapComplete.asDictionary());
-		var param1 = iapComplete.asDictionary();
+		var purchaseParams = iapComplete.asDictionary();
 		var receiptIDParams = iapComplete.receiptIDasDictionary();
-		string price = param1.ContainsKey("Price") ? param1["Price"] : "0.0"; 
+		string price = purchaseParams.ContainsKey("Price") ? purchaseParams["Price"] : "0.0"; 
 		double priceValue = 0.0; double.TryParse(price, out priceValue);
-		string currencyCode = param1.ContainsKey("CurrencyCode") ? param1["CurrencyCode"] : "NA";
-		string transactionID = param1.ContainsKey("TransactionID") ? param1["TransactionID"] : "NA";
+		string currencyCode = purchaseParams.ContainsKey("CurrencyCode") ? purchaseParams["CurrencyCode"] : "NA";
+		string transactionID = purchaseParams.ContainsKey("TransactionID") ? purchaseParams["TransactionID"] : "NA";
 		string receiptID = receiptIDParams.ContainsKey("ReceiptID") ? receiptIDParams["ReceiptID"] : "NA"; 
 	    var evt = new AdjustEvent("ADJUST_PURCHASE_TOKEN");                     
         evt.setRevenue(priceValue, currencyCode);    
@@ -320,10 +320,10 @@ public class AnalyticsService : IInitializable
         Adjust.trackEvent(evt);
 		
 
-		param1.Add("om_platform", Application.platform.ToString());
-		param1.Add("om_device", SystemInfo.deviceModel.ToString());
-		param1.Add("om_os_version", SystemInfo.operatingSystem.ToString());
-		Omniata.Instance.TrackOmRevenue(priceValue, currencyCode, param1 );
+		purchaseParams.Add("om_platform", Application.platform.ToString());
+		purchaseParams.Add("om_device", SystemInfo.deviceModel.ToString());
+		purchaseParams.Add("om_os_version", SystemInfo.operatingSystem.ToString());
+		Omniata.Instance.TrackOmRevenue(priceValue, currencyCode, purchaseParams );
 	}
 	
 	void HarvestDone(BigDouble seeds) {
@@ -343,9 +343,9 @@ public class AnalyticsService : IInitializable
 		foreach( var plot in game.Plots ) {
 			PlotManager pm = plot.Value.GetComponent<PlotManager>();
 			BigDouble extraExpPerSec = pm.profit( pm.State.ProductionAmount.Value ) / (double)(pm.IngredientReadyTime.Value); 
-			string o = extraExpPerSec.exponent>0 ? extraExpPerSec.exponent.ToString() : "0";
-			if( !pm.State.Farmer.Value ) { o = "0"; }
-			p.Add( pm.name + "ExpPerSec", o );
+			string exponentText = extraExpPerSec.exponent>0 ? extraExpPerSec.exponent.ToString() : "0";
+			if( !pm.State.Farmer.Value ) { exponentText = "0"; }
+			p.Add( pm.name + "ExpPerSec", exponentText );
 		}
 		trackEvent("PlotExpsOnHarvest", p);
 	}

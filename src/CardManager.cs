@@ -29,14 +29,14 @@ public class CardManager : MonoBehaviour
 	 * 
 	 * returns the new instanciated child
 	 */
-	private GameObject SetAsOnlyChild (GameObject source, string name)
+	private GameObject SetAsOnlyChild (GameObject parent, string name)
 	{
-		foreach( Transform child in source.transform)
+		foreach( Transform child in parent.transform)
 		{
 			RXExt.DestroyAndNotify( child.gameObject);
 		}
 		GameObject newChild = instantiator.Instantiate( name);
-		newChild.transform.SetParent( source.transform, false);
+		newChild.transform.SetParent( parent.transform, false);
 		newChild.GetComponent<RectTransform>().anchoredPosition3D = Vector3.zero;
 		return newChild;
 	}

@@ -45,8 +45,8 @@ public class DynamicAudioSource : MonoBehaviour
 
         }).AddTo(source.gameObject);
 
-        var flag = isMusic ? player.MusicOn : player.SoundsOn;
-        flag.Subscribe(isOn =>
+        var audioOn = isMusic ? player.MusicOn : player.SoundsOn;
+        audioOn.Subscribe(isOn =>
         {
             source.mute = !isOn;
         }).AddTo(source.gameObject);
@@ -77,7 +77,7 @@ public class DynamicAudioSource : MonoBehaviour
         .Select(vd => source.volume + vd)
         .TakeUntil(Observable.Return(true).Delay(duration))
         .Concat(Observable.Return(volume))
-        .Subscribe(vd => source.volume = vd)
+        .Subscribe(newVolume => source.volume = newVolume)
         .AddTo(this);
     }
     

@@ -45,7 +45,7 @@ public class EncryptorImpl : Encryptor
 
     public string Decrypt(string toDecrypt)
     {
-        byte[] toEncryptArray = System.Convert.FromBase64String(toDecrypt);
+        byte[] toDecryptArray = System.Convert.FromBase64String(toDecrypt);
 
         using RijndaelManaged rDel = new RijndaelManaged();
         rDel.Key = keyArray;
@@ -53,7 +53,7 @@ public class EncryptorImpl : Encryptor
         rDel.Padding = PaddingMode.PKCS7;
 
         using ICryptoTransform cTransform = rDel.CreateDecryptor();
-        byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+        byte[] resultArray = cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
         return Encoding.UTF8.GetString(resultArray);
     }
 }

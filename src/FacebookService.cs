@@ -596,10 +596,10 @@ public class FacebookService : IInitializable {
 			var f = new FriendFarmer(id, string.Empty ,false);
 			// This local shadows the static profile field, which is left untouched.
 			var profile = Json.Deserialize(result.RawResult) as Dictionary<string, object>;
-			object nameH;
-			if(profile.TryGetValue("first_name", out nameH))
+			object firstName;
+			if(profile.TryGetValue("first_name", out firstName))
 			{
-				f.Name = (string)nameH;
+				f.Name = (string)firstName;
 			}
 
 			//Load in the profile picture of the plot

@@ -35,11 +35,11 @@ public class FriendFarmer {
     {
         var ret = new Dictionary<string, FriendFarmer>();
 
-        foreach(var item in obj.keys)
+        foreach(var key in obj.keys)
         {
             // Add throws on a duplicate key; keys come from the JSON object's keys, not from each
             // entry's Id.
-            ret.Add(item, JSONToFriendFarmer(obj [item]));
+            ret.Add(key, JSONToFriendFarmer(obj [key]));
         }
 
         return ret;

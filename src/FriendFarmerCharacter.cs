@@ -35,8 +35,8 @@ public class FriendFarmerCharacter : MonoBehaviour
         GameObject particles = instantiator.Instantiate(particle);
         particles.transform.SetParent(ParticleParent, false);
         particles.SetActive(false);
-        var spaceParticle = particles.GetComponent<SlerpParticle>();
-        spaceParticle.SlerpHeartParticles(Position.position, t.position, 0.5f, plotName, m_ffm, false);
+        var slerpParticle = particles.GetComponent<SlerpParticle>();
+        slerpParticle.SlerpHeartParticles(Position.position, t.position, 0.5f, plotName, m_ffm, false);
 
     }
 }

@@ -96,23 +96,23 @@ public class FriendFarmerManager : MonoBehaviour {
         {
             m_friendInWorld.Value = true;
 
-            List<PlotManager> plotCount = new List<PlotManager>();
+            List<PlotManager> plotsWithFriends = new List<PlotManager>();
             foreach (KeyValuePair<string, GameObject> plot in game.Plots)
             {
                 PlotManager pm = plot.Value.GetComponent<PlotManager>();
                 if (pm.State.FriendFarmers.Count > 0)
                 {
-                    plotCount.Add(pm);
+                    plotsWithFriends.Add(pm);
                 }
             }
 
-            if (plotCount.Count() == 0) {
+            if (plotsWithFriends.Count() == 0) {
                 return;
             }
 
-            PlotManager plotGetter = plotCount.ElementAt(UnityEngine.Random.Range(0, plotCount.Count));
-            string id = plotGetter.State.FriendFarmers.ElementAt(UnityEngine.Random.Range(0, plotGetter.State.FriendFarmers.Count));
-            StartCoroutine(EnterWorld(id, plotGetter.Data.Name, 5f, 10f));
+            PlotManager chosenPlot = plotsWithFriends.ElementAt(UnityEngine.Random.Range(0, plotsWithFriends.Count));
+            string id = chosenPlot.State.FriendFarmers.ElementAt(UnityEngine.Random.Range(0, chosenPlot.State.FriendFarmers.Count));
+            StartCoroutine(EnterWorld(id, chosenPlot.Data.Name, 5f, 10f));
         }
     }
 

@@ -24,8 +24,8 @@ public class FriendPanelItem : MonoBehaviour
 
     void Start() {
 
-        var g = instantiator.Instantiate("PlantItems/plantUi" + m_plotManager.Data.Name);
-        g.transform.SetParent(PlantUIImageTransform, false);
+        var plantUi = instantiator.Instantiate("PlantItems/plantUi" + m_plotManager.Data.Name);
+        plantUi.transform.SetParent(PlantUIImageTransform, false);
 
         m_plotManager.State.FriendFarmers.ObserveCountChanged(notifyInitialValue: true).SubscribeToText(FriendAmount).AddTo(this);
 

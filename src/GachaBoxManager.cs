@@ -205,10 +205,10 @@ public class GachaBoxManager : MonoBehaviour
 
 		bindMonitorCurrentCardLevel();
 
-        Transform canvas = game.UI.transform.Find("objectPools/shoeBoxAnim");
-		m_shoeBoxAnimPooler = new PoolManager(ShoeBoxAnim, 3, inst, canvas, true);
-		Transform canvas2 = game.UI.transform.Find("objectPools/shoeBoxCollectables");
-		m_shoeBoxCollectablePooler = new PoolManager(ShoeBoxSlerp, 3, inst, canvas2, true);
+        Transform shoeBoxAnimPoolParent = game.UI.transform.Find("objectPools/shoeBoxAnim");
+		m_shoeBoxAnimPooler = new PoolManager(ShoeBoxAnim, 3, inst, shoeBoxAnimPoolParent, true);
+		Transform shoeBoxCollectablePoolParent = game.UI.transform.Find("objectPools/shoeBoxCollectables");
+		m_shoeBoxCollectablePooler = new PoolManager(ShoeBoxSlerp, 3, inst, shoeBoxCollectablePoolParent, true);
 	}
     #region Bindings For Current Level UI
 
@@ -435,15 +435,15 @@ public class GachaBoxManager : MonoBehaviour
 			GameObject.Destroy(m_currentPuzzleCard);
 
         m_currentPuzzleCard = inst.Instantiate(CardPrefab);
-        var c = m_currentPuzzleCard.GetComponent<CardManager>();
-        c.data = new CardData { IngredientName = plotName };
-        c.data.CardLevels.Value = l;
+        var card = m_currentPuzzleCard.GetComponent<CardManager>();
+        card.data = new CardData { IngredientName = plotName };
+        card.data.CardLevels.Value = l;
         foreach(var piece in pieces)
-            c.data.UnlockedPieces.Add(piece);
-        c.data.PlatinumLevels.Value = platinumLevel;
+            card.data.UnlockedPieces.Add(piece);
+        card.data.PlatinumLevels.Value = platinumLevel;
 
         m_currentPuzzleCard.transform.SetParent(PuzzleTransform, false);
-        c.Init();
+        card.Init();
     }
 
     void ShowEndStateofPuzzleOpening(UnlockPiece p, bool duplicate)

@@ -97,8 +97,8 @@ public class GemMenuItem : MonoBehaviour
 
 		this.PriceString.text = itm.Price.ToString();
 		//the image name is formatted as "GemItems/" + ProductID
-		string name = "GemItems/" + this.m_item.ProductID;
-		GameObject newGoImage = this.instantiator.Instantiate(name);
+		string resourcePath = "GemItems/" + this.m_item.ProductID;
+		GameObject newGoImage = this.instantiator.Instantiate(resourcePath);
 		// Passing false keeps the local transform, so the image lays out inside ImageParent rather
 		// than keeping its world position.
 		newGoImage.transform.SetParent(ImageParent.transform, false);
@@ -107,8 +107,8 @@ public class GemMenuItem : MonoBehaviour
 		// followed by the ObType name.
 		if (itm.worldObject != GemShopManager.ObType.None)
 		{
-			name = "GemItems/" + "bonusImg" + itm.worldObject;
-			GameObject newBadgeImage = this.instantiator.Instantiate(name);
+			resourcePath = "GemItems/" + "bonusImg" + itm.worldObject;
+			GameObject newBadgeImage = this.instantiator.Instantiate(resourcePath);
 			newBadgeImage.transform.SetParent(BadgeImageParent.transform, false);
 		}
 	}

@@ -88,17 +88,17 @@ public class GemShopManager : IInitializable
 
     public static List<string> JSONToGoldenItemIDs(JSONObject obj)
     {
-        var l = new List<string>();
+        var ids = new List<string>();
 
         if (obj != null)
         {
             for (var i = 0; i < obj.Count; i++)
             {
-                l.Add(obj[i].str);
+                ids.Add(obj[i].str);
             }
         }
 
-        return l;
+        return ids;
     }
 
     public void BuyGemItem(string ID)
@@ -124,7 +124,7 @@ public class GemShopManager : IInitializable
         //try to spend the gems
         else if (game.SpendFunds(new BigDouble(itm.Price), GameService.CurrencyType.gem, "GemShopPurchase", itm.rewardType.ToString()))
         {
-            string productName = "Reward Type Not Handled!";
+            string bannerText = "Reward Type Not Handled!";
 
             Debug.Log("Buying item: " + itm.Title);
 
@@ -132,7 +132,7 @@ public class GemShopManager : IInitializable
             switch (itm.rewardType)
             {
                 default:
-                    productName = "Reward Type Not Handled!";
+                    bannerText = "Reward Type Not Handled!";
                     break;
                 case RewardType.profitX3:
                     if (game.Player.gemBonusMultiplier.Value == 1)
@@ -143,38 +143,38 @@ public class GemShopManager : IInitializable
                     {
                         game.Player.gemBonusMultiplier.Value += 3;
                     }
-                    productName = loc.Text(itm.thankYouLocKey, new object[] { game.Player.gemBonusMultiplier.Value });
+                    bannerText = loc.Text(itm.thankYouLocKey, new object[] { game.Player.gemBonusMultiplier.Value });
                     break;
                 case RewardType.claimSeedsWithoutReset:
                     game.GainFunds(newSeeds, GameService.CurrencyType.seed, "not specified", "not specified");
-                    productName = loc.Text(itm.thankYouLocKey, new string[] { BigString.ToString(newSeeds) });
+                    bannerText = loc.Text(itm.thankYouLocKey, new string[] { BigString.ToString(newSeeds) });
                     break;
                 case RewardType.addToTimeX4h:
                     advanceHours(4);
-                    productName = loc.Text(itm.thankYouLocKey);
+                    bannerText = loc.Text(itm.thankYouLocKey);
                     break;
                 case RewardType.addToTimeX168h:
                     advanceHours(168);
-                    productName = loc.Text(itm.thankYouLocKey);
+                    bannerText = loc.Text(itm.thankYouLocKey);
                     break;
                 case RewardType.addToTimeX24h:
                     advanceHours(24);
-                    productName = loc.Text(itm.thankYouLocKey);
+                    bannerText = loc.Text(itm.thankYouLocKey);
                     break;
                 case RewardType.gachaBoxes:
                     m_gm.NewPurchaseWithGems(itm.ProductID);
-                    productName = loc.Text(itm.thankYouLocKey);
+                    bannerText = loc.Text(itm.thankYouLocKey);
                     break;
                 case RewardType.goldenGacha:
                     if (!gacha.BuyUniquePiece())
                     {
-                        productName = loc.Text("Main.notification.checkConnection");
+                        bannerText = loc.Text("Main.notification.checkConnection");
 
                         game.GainFunds(new BigDouble(itm.Price), GameService.CurrencyType.gem, "GemShopPurchase", itm.rewardType.ToString());
                     }
                     else
                     {
-                        productName = loc.Text(itm.thankYouLocKey);
+                        bannerText = loc.Text(itm.thankYouLocKey);
                     }
                     break;
             }
@@ -186,7 +186,7 @@ public class GemShopManager : IInitializable
 
             if (itm.ProductID != "gemPurchasePack06")
             {
-                game.UI.MakeNotificationBannerObject(productName);
+                game.UI.MakeNotificationBannerObject(bannerText);
             }
             game.UI.MakeNewGemOffer();
         }

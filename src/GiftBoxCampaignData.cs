@@ -15,20 +15,20 @@ public class GiftBoxCampaignData {
         month
     }
 
-    public GiftBoxCampaignData(string name, CardLevel level, DateTime start, DateTime end, float cd, string locKey) {
+    public GiftBoxCampaignData(string name, CardLevel level, DateTime start, DateTime end, float cooldown, string locKey) {
         PlotName = name;
         HighestCardLevelToGive = level;
         CampaignStart = start;
         CampaignEnd = end;
-        Cooldown = cd;
+        Cooldown = cooldown;
         LocalizationKey = locKey;
 
         CampaignID = PlotName + "_" + CampaignStart.ToString() + "_" + CampaignEnd.ToString();
         this.debug("Created campaign data : " + CampaignID);
     }
 
-    public static DateTime parseEndDate(string st, string raw) {
-        DateTime dt = parseDateTime(st);
+    public static DateTime parseEndDate(string start, string raw) {
+        DateTime dt = parseDateTime(start);
 
         TimeUnitType timeUnitType = TimeUnitType.day;
         int duration = 1;

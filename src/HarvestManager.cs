@@ -114,7 +114,7 @@ public class HarvestManager : MonoBehaviour
             StartFixingHarvest();
         }).AddTo(this);
 
-        IObservable<bool> readyStream = game.UnlockedPlots.ObserveCountChanged(true).Select(count => count >= 6).CombineLatest(game.UI.ShowHarvestButton, (count, show) => count && show);
+        IObservable<bool> readyStream = game.UnlockedPlots.ObserveCountChanged(true).Select(count => count >= 6).CombineLatest(game.UI.ShowHarvestButton, (enoughPlots, show) => enoughPlots && show);
 
         //if it's the first time showing the harvest button - show the tractor easing down
         readyStream.Where(h => h).Take(1).Subscribe(_ => BringTractor()).AddTo(this);

@@ -7,11 +7,11 @@ public class IAPNotCompleted
 	public string Status;
 	public string Error;
 
-    public IAPNotCompleted(IAPItem itm, string s, string e)
+    public IAPNotCompleted(IAPItem itm, string status, string error)
     {
         Item = itm;
-        Status = s;
-        Error = e;
+        Status = status;
+        Error = error;
     }
 
     public Dictionary<string, string> asDictionary()

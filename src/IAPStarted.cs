@@ -7,10 +7,10 @@ public class IAPStarted
     public IAPItem Item;
     public string Placement;
 
-    public IAPStarted(IAPItem itm, string p)
+    public IAPStarted(IAPItem itm, string placement)
     {
         Item = itm;
-        Placement = p;
+        Placement = placement;
     }
 
     public Dictionary<string, string> asDictionary()

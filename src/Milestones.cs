@@ -62,7 +62,7 @@ public class Milestones
             .ToArray();
 
         // Produce sets
-        var defaultCodes = names
+        var levelsPerSet = names
             .Select(_ => new List<MilestoneLevel>())
             .ToArray();
 
@@ -76,7 +76,7 @@ public class Milestones
                 if (data.Trim() != string.Empty)
                 {
                     var boost = Booster.parseBooster(data);
-                    defaultCodes[i-1].Add(new MilestoneLevel(lvl, boost));
+                    levelsPerSet[i-1].Add(new MilestoneLevel(lvl, boost));
                 }
             }
         });
@@ -85,7 +85,7 @@ public class Milestones
 
         for (int i = 0; i < names.Length; i++)
         {
-            retVal.Add(names[i], new Milestones(names[i], defaultCodes[i]));
+            retVal.Add(names[i], new Milestones(names[i], levelsPerSet[i]));
         }
         
         return retVal;

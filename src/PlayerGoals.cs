@@ -103,7 +103,7 @@ public class PlayerGoals : IInitializable {
          .AddTo(root);
 
         // Completes when the carrot plot's Farmer value turns true.
-        GoalObs(5, _ => getCarrotPlotManager().State.Farmer.Where(locked => locked))
+        GoalObs(5, _ => getCarrotPlotManager().State.Farmer.Where(hasFarmer => hasFarmer))
          .Subscribe(_ => 
             GoalCompleted()
          )
@@ -209,26 +209,26 @@ public class PlayerGoalItem {
    /// Only unlock goals look at the plot name. An unlock goal for any plot other than Carrots or
    /// Cows keeps the passed-in String.Empty.
    /// </summary>
-   string CreateDescription(LocalizationService loc, PlayerGoalItem i, string s) {
-      switch (i.type) {
+   string CreateDescription(LocalizationService loc, PlayerGoalItem item, string s) {
+      switch (item.type) {
          case GoalType.unlock:
 
-         if (i.plotName == "Carrots")
+         if (item.plotName == "Carrots")
             s = loc.Text("tutorial.goal.01");
-         else if (i.plotName == "Cows") {
+         else if (item.plotName == "Cows") {
             s = loc.Text("tutorial.goal.02");
          }
          break;
          case GoalType.collectCoins:
             // Coin targets are formatted through BigString with 2 as the second argument, while
             // the planting target uses plain ToString.
-            s = loc.Text("tutorial.goal.03", BigString.ToString(i.requirement, 2));
+            s = loc.Text("tutorial.goal.03", BigString.ToString(item.requirement, 2));
          break;
          case GoalType.collectCoins2:
-            s = loc.Text("tutorial.goal.032", BigString.ToString(i.requirement, 2));
+            s = loc.Text("tutorial.goal.032", BigString.ToString(item.requirement, 2));
          break;
          case GoalType.plantCarrots:
-            s = loc.Text("tutorial.goal.04", i.requirement.ToString());
+            s = loc.Text("tutorial.goal.04", item.requirement.ToString());
          break;
          case GoalType.automateCarrots:
             s = loc.Text("tutorial.goal.05");

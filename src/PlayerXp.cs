@@ -62,7 +62,7 @@ public class PlayerXpLevel {
         return TSVParser.parser
             .parseResource(XP_FILE)
             .Skip(1)
-            .Select(xp => new PlayerXpLevel(long.Parse(xp[0]), xp[1]))
+            .Select(line => new PlayerXpLevel(long.Parse(line[0]), line[1]))
             .ToList();
     }
 }

@@ -13,12 +13,12 @@ public class PlotData {
     public int FarmPosition;
     public PlotRarity Rarity;
 
-    public PlotData(String n, PlotEconomyData e, int position, PlotRarity r) {
-        Name = n;
-        Economy = e;
+    public PlotData(String name, PlotEconomyData economy, int position, PlotRarity rarity) {
+        Name = name;
+        Economy = economy;
         FarmPosition = position;
        
-        Rarity = r;
+        Rarity = rarity;
     }
     
     public static String NameKey(string plot) {

@@ -71,7 +71,7 @@ public class PlotEconomyData {
         // The milestone lookup uses the raw first column, so a row whose ID has no milestone entry
         // throws KeyNotFoundException. The lambdas that follow supply fallback values of 1 for the
         // ID, prices, multiplier, profit and time.
-        var m = milestones[ingredient[0]];
+        var plotMilestones = milestones[ingredient[0]];
         return new PlotEconomyData(
             ingredient.asString(0, _ => "1"),
             ingredient.asBigDouble(1, _ => (BigDouble) 1L),
@@ -79,7 +79,7 @@ public class PlotEconomyData {
             ingredient.asFloat(3, _ => 1f),
             ingredient.asBigDouble(4, _ => (BigDouble) 1L),
             ingredient.asFloat(5, _ => 1f),
-            m
+            plotMilestones
         );
     }
 }

@@ -85,15 +85,15 @@ public class PlotState {
 
 	static List<string> JSONToFriendFarmerIDs( JSONObject obj ) {
 	
-		List<string> plotNames = new List<string>();
+		List<string> friendFarmerIds = new List<string>();
 
 		if (obj != null) {
 			for( int i = 0; i < obj.Count; ++i ) {
-				plotNames.Add( obj[ i ].str );
+				friendFarmerIds.Add( obj[ i ].str );
 			}
 		}
 
-		return plotNames;
+		return friendFarmerIds;
 	}
 
     public void DoPrestige() {

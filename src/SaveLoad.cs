@@ -257,8 +257,8 @@ public class SaveLoad
 	{
 		JSONObject arrayJSON = new JSONObject(JSONObject.Type.ARRAY);
 		long cutOff = AdHistory.OldestThatCounts();
-		var orderedAds = Player.AdsWatched.Where (h => h.time >= cutOff);
-		foreach (AdHistory ah in orderedAds) {
+		var recentAds = Player.AdsWatched.Where (h => h.time >= cutOff);
+		foreach (AdHistory ah in recentAds) {
 			JSONObject aJSON = new JSONObject (JSONObject.Type.OBJECT);
 			aJSON.AddField("Time", ah.time.ToString());
 			aJSON.AddField ("Placement", ah.placement.ToString());

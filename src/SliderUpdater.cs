@@ -40,7 +40,7 @@ public class SliderUpdater : MonoBehaviour
 
 		// After the switch, progress updates stop and the slider is set to 1.
 		manager.PlotProgress.TakeUntil (useFastProgressBar).Concat (Observable.Return (1f))
-			.Subscribe (timeLeft => m_slider.value = timeLeft)
+			.Subscribe (progress => m_slider.value = progress)
 			.AddTo(this);
 	}
 }

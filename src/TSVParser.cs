@@ -67,8 +67,8 @@ public class TSVParser {
   int wordEnd(string input, int start, char stop1, char stop2) {
     int inputLength = input.Length;
     for (int i = start; i < inputLength; i++) {
-      var g = input[i];
-      if (g == stop1 || g == stop2) {
+      var c = input[i];
+      if (c == stop1 || c == stop2) {
         return i;
       }
     }

@@ -8,8 +8,8 @@ public class TestMainSceneIsLocalized: MonoBehaviour {
 	[Inject] LocalizationService localization;
 
 	void Start() {
-		var text = Resources.FindObjectsOfTypeAll(typeof(Text)).Select(o => (Text)o);
-		var nonlocalizedText = text
+		var texts = Resources.FindObjectsOfTypeAll(typeof(Text)).Select(o => (Text)o);
+		var nonlocalizedText = texts
 			.Where(t => t.gameObject.GetComponents<LocalizedText>().FirstOrDefault(loc => loc.text == t) == null)
 			.Where(t => !isDuplicatePrefab(t.gameObject))
 			;

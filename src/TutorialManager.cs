@@ -207,8 +207,8 @@ public class TutorialManager : MonoBehaviour
 
     private void hideFingerDuringMenu(int step)
     {
-        var currentGoalStep = game.Player.PlayerGoalStep.Where((currentStep) => { return currentStep != step; });
-        var menuStates = game.UI.MenuOpen.CombineLatest(m_showingFinger, (m, f) => { return m && f && !game.UI.ToggleMenuOn.Value; }).Where((shouldHideDuringMenu) => { return shouldHideDuringMenu; }).Select((_) => { return "RemoveFinger"; }).Select(rm => Observable.Return(rm).Concat(game.UI.MenuOpen.Where(m => !m && m_showingFinger.Value).Select(_ => "ShowFinger"))).Switch().TakeUntil(currentGoalStep).ToReactiveProperty();
+        var playerGoalNotStep = game.Player.PlayerGoalStep.Where((currentStep) => { return currentStep != step; });
+        var menuStates = game.UI.MenuOpen.CombineLatest(m_showingFinger, (m, f) => { return m && f && !game.UI.ToggleMenuOn.Value; }).Where((shouldHideDuringMenu) => { return shouldHideDuringMenu; }).Select((_) => { return "RemoveFinger"; }).Select(rm => Observable.Return(rm).Concat(game.UI.MenuOpen.Where(m => !m && m_showingFinger.Value).Select(_ => "ShowFinger"))).Switch().TakeUntil(playerGoalNotStep).ToReactiveProperty();
         var showFinger = Observable.Return("ShowFinger").Where(_ => menuStates.Value == "RemoveFinger");
         menuStates.Concat(showFinger).Do(d => Debuggable.debugTMP(this, step + " DIPPA: " + d)).Subscribe(state =>
         {
@@ -320,9 +320,9 @@ public class TutorialManager : MonoBehaviour
         game.UI.ShowPlantButton.Value = true;
 
         var playerGoalNot3 = game.Player.PlayerGoalStep.Where((step) => { return step != 3; }).Select((int _) => { return false; });
-        var stepTwoObs = game.Player.PlayerGoalStep.Where((step) => { return step == 3; }).SelectMany((_) => { return game.UI.ToggleMenuOn.TakeUntil(playerGoalNot3); });
-        var delay2 = stepTwoObs.Select((toggleOn) => { return Observable.Return(toggleOn).Delay(TimeSpan.FromSeconds(!toggleOn ? 0 : 1)); }).Switch();
-        var fingerMsgPlantMerge = stepTwoObs.Where((toggle) => { return !toggle; }).Select((_) => { return false; }).Merge(delay2).DistinctUntilChanged();
+        var stepThreeObs = game.Player.PlayerGoalStep.Where((step) => { return step == 3; }).SelectMany((_) => { return game.UI.ToggleMenuOn.TakeUntil(playerGoalNot3); });
+        var delay2 = stepThreeObs.Select((toggleOn) => { return Observable.Return(toggleOn).Delay(TimeSpan.FromSeconds(!toggleOn ? 0 : 1)); }).Switch();
+        var fingerMsgPlantMerge = stepThreeObs.Where((toggle) => { return !toggle; }).Select((_) => { return false; }).Merge(delay2).DistinctUntilChanged();
         fingerMsgPlantMerge.Subscribe((show) => {
             if (show)
             {
@@ -340,14 +340,14 @@ public class TutorialManager : MonoBehaviour
 
         var cowLocked = Observable.Return(true).Concat(game.Plots["Cows"].GetComponent<PlotManager>().State.Locked.Where((locked) => { return !locked; }).TakeUntil(playerGoalNot3));
         var canAfford = game.Player.Money.Select((money) => { return game.Plots["Cows"].GetComponent<PlotManager>().Data.Economy.IngredientUnlockPrice <= money; });
-        var plantsAvailable = stepTwoObs.Select((toggleOn) => {
+        var plantsAvailable = stepThreeObs.Select((toggleOn) => {
             return cowLocked.Select((_) => {
                 return canAfford.Select((can) => { return Observable.Return(can).Delay(TimeSpan.FromSeconds(can ? 1 : 0)); });
             });
         }).Switch().Switch().Switch();
-        var showAfter2sofPlant = cowLocked.Select((__) => { return false; }).Merge(plantsAvailable).DistinctUntilChanged().TakeUntil(stepTwoObs.Where(toggle => toggle)).Concat(Observable.Return(false));
+        var showAfter2sofPlant = cowLocked.Select((__) => { return false; }).Merge(plantsAvailable).DistinctUntilChanged().TakeUntil(stepThreeObs.Where(toggle => toggle)).Concat(Observable.Return(false));
 
-        var fingerMsgSeedsMerge = stepTwoObs.Where((toggle) => { return !toggle; }).Select((_) => { return showAfter2sofPlant; }).Switch().TakeUntil(playerGoalNot3).Concat(Observable.Return(false));
+        var fingerMsgSeedsMerge = stepThreeObs.Where((toggle) => { return !toggle; }).Select((_) => { return showAfter2sofPlant; }).Switch().TakeUntil(playerGoalNot3).Concat(Observable.Return(false));
         fingerMsgSeedsMerge.Subscribe((show) => {
             if (show)
             {

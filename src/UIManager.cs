@@ -642,9 +642,9 @@ public class UIManager : MonoBehaviour {
 	
 	public void MakeGemShopPanelObject(GemItem itm)
 	{
-		GameObject IapObj = instantiator.Instantiate(GemItemBanner);
-		IapObj.transform.SetParent(GemItemTransform,false);
-		IapObj.GetComponent<GemMenuItem>().SetupGemItem(itm);
+		GameObject gemItemObj = instantiator.Instantiate(GemItemBanner);
+		gemItemObj.transform.SetParent(GemItemTransform,false);
+		gemItemObj.GetComponent<GemMenuItem>().SetupGemItem(itm);
 	}
 	
 	

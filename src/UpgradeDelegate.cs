@@ -46,8 +46,8 @@ class UpgradeDelegate : IInitializable
 
 	private List<CashUpgradeItemMgr> mgrs (GameObject container) {
 		List<CashUpgradeItemMgr> toReturn = new List<CashUpgradeItemMgr>();
-		foreach (Transform i in container.transform) {
-			toReturn.Add(i.gameObject.GetComponent<CashUpgradeItemMgr> ());
+		foreach (Transform child in container.transform) {
+			toReturn.Add(child.gameObject.GetComponent<CashUpgradeItemMgr> ());
 		}
 		return toReturn;
 	}

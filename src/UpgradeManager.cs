@@ -132,8 +132,8 @@ public class UpgradeManager : UIBehaviour
 
       // A hold ends on pointer exit or on the first frame the panel is no longer active in the
       // hierarchy.
-      var heldStarts = Observable.EveryUpdate().Select(_ => gameObject.activeInHierarchy).Where(ac => !ac).Take(1);
-      var exits = m_addStackButton.OnPointerExitAsObservable().Select(_ => false).Merge(heldStarts);
+      var panelDeactivated = Observable.EveryUpdate().Select(_ => gameObject.activeInHierarchy).Where(ac => !ac).Take(1);
+      var exits = m_addStackButton.OnPointerExitAsObservable().Select(_ => false).Merge(panelDeactivated);
       // Each pointer enter starts a fresh per-frame stream that calls ButtonHeld until one of
       // those exits fires.
       var starts = m_addStackButton.OnPointerEnterAsObservable().SelectMany(_ => Observable.EveryUpdate().TakeUntil(exits));

@@ -6,9 +6,9 @@ public class WeightState<T> {
     public ReactiveProperty<int> currentIndex = new ReactiveProperty<int>(0);
 
     public void AdWatched() {
-        int nextIndex = currentIndex.Value >= weights.Length - 1 ? 0 : 1;
+        int increment = currentIndex.Value >= weights.Length - 1 ? 0 : 1;
 
-        if (nextIndex > 0) {
+        if (increment > 0) {
             ++currentIndex.Value;
         }
     }
