@@ -76,12 +76,12 @@ public class AnalyticsService : IInitializable
 		p.Add("Player_Level", game.PlayerXp.PlayerLevel.Value.ToString() );		
 		p.Add("Friends_Invited", game.Player.InvitesSent.ToString() );		
 		p.Add("FTUE_Stage", game.Player.PlayerGoalStep.ToString() );		
-		p.Add("Session_Earnings", ((float)Mathf.Max((float)game.Player.SessionEarnings.exponent, 0f)).ToString());
-		p.Add("Harvest_Earnings", ((float)Mathf.Max((float)game.Player.GenerationLifeTimeEarnings.Value.exponent, 0f)).ToString());
-		p.Add("Lifetime_Earnings", ((float)Mathf.Max((float)game.Player.LifetimeEarnings.Value.exponent, 0f)).ToString());
-		p.Add("Current_Money", ((float)Mathf.Max((float)game.Player.Money.Value.exponent, 0f)).ToString());
-		p.Add("Current_Seeds", ((float)Mathf.Max((float)game.Player.PrestigePoints.Value.exponent, 0f)).ToString());
-		p.Add("Cumulative_Seeds", ((float)Mathf.Max((float)game.Player.CumulativePrestigePoints.exponent, 0f)).ToString()); 
+		p.Add("Session_Earnings", Mathf.Max((float)game.Player.SessionEarnings.exponent, 0f).ToString());
+		p.Add("Harvest_Earnings", Mathf.Max((float)game.Player.GenerationLifeTimeEarnings.Value.exponent, 0f).ToString());
+		p.Add("Lifetime_Earnings", Mathf.Max((float)game.Player.LifetimeEarnings.Value.exponent, 0f).ToString());
+		p.Add("Current_Money", Mathf.Max((float)game.Player.Money.Value.exponent, 0f).ToString());
+		p.Add("Current_Seeds", Mathf.Max((float)game.Player.PrestigePoints.Value.exponent, 0f).ToString());
+		p.Add("Cumulative_Seeds", Mathf.Max((float)game.Player.CumulativePrestigePoints.exponent, 0f).ToString()); 
 		p.Add("Session_Taps", game.Player.TapsInSession.ToString() ); 
 		p.Add("Harvest_Taps", game.Player.TapsInHarvest.ToString() );
 		p.Add("Lifetime_Taps", game.Player.TapsInLifetime.ToString() ); 
@@ -328,8 +328,8 @@ public class AnalyticsService : IInitializable
 	
 	void HarvestDone(BigDouble seeds) {
 		trackEvent("Harvest_Done", new Dictionary<string, string>(){
-			{ "GainedSeedsNumerator",  ((float)Mathf.Max((float)seeds.numerator, 0f)).ToString() },         
-			{ "GainedSeedsExponent", ((float)Mathf.Max((float)seeds.exponent, 0f)).ToString() },
+			{ "GainedSeedsNumerator",  Mathf.Max((float)seeds.numerator, 0f).ToString() },         
+			{ "GainedSeedsExponent", Mathf.Max((float)seeds.exponent, 0f).ToString() },
 		});
 		trackPlotEarnings();
 		game.Player.TapsInHarvest = 0;
@@ -342,7 +342,7 @@ public class AnalyticsService : IInitializable
 		Dictionary<string, string> p = new Dictionary<string, string> ();
 		foreach( var plot in game.Plots ) {
 			PlotManager pm = plot.Value.GetComponent<PlotManager>();
-			BigDouble extraExpPerSec = pm.profit( pm.State.ProductionAmount.Value ) / (double)(pm.IngredientReadyTime.Value); 
+			BigDouble extraExpPerSec = pm.profit( pm.State.ProductionAmount.Value ) / pm.IngredientReadyTime.Value; 
 			string exponentText = extraExpPerSec.exponent>0 ? extraExpPerSec.exponent.ToString() : "0";
 			if( !pm.State.Farmer.Value ) { exponentText = "0"; }
 			p.Add( pm.name + "ExpPerSec", exponentText );

@@ -640,7 +640,7 @@ public class FacebookService : IInitializable {
 			LoadFriendFarmerPictureAPI (f, pm);
 		} else {
 
-            f.ProfilePicture=(object)texture as Texture2D;
+            f.ProfilePicture=texture as Texture2D;
 
 			//check if the friend has played the game and set that in the frien farmer data
 			foreach (object obj in friends)
@@ -667,7 +667,7 @@ public class FacebookService : IInitializable {
 		} else {
 
             // The sprite covers the whole texture, with its pivot at the centre.
-            ProfilePic = Sprite.Create((object)texture as Texture2D, new Rect (0, 0, texture.width, texture.height),new Vector2(0.5f, 0.5f));
+            ProfilePic = Sprite.Create(texture as Texture2D, new Rect (0, 0, texture.width, texture.height),new Vector2(0.5f, 0.5f));
 
             // The sprite is passed as the formatting argument of the logged-in text.
             UIm.MakeNotificationBannerObject(localization.Text("CODE.Facebook.LoggedIn.Text", ProfilePic));

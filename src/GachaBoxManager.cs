@@ -245,7 +245,7 @@ public class GachaBoxManager : MonoBehaviour
         
 		var amountText = game.Player.MostPlotsUnlocked
             .Select(c => {
-                return (c < 9) ? (IObservable<int>)Observable.Return(c) : 
+                return (c < 9) ? Observable.Return(c) : 
                                             gacha.CurrentLevelIngredients; 
             })
 			.Switch()
@@ -254,7 +254,7 @@ public class GachaBoxManager : MonoBehaviour
 			.AddTo(this);
         amountText.SubscribeToText(CurrentLevelPlotsAmount_Office)
             .AddTo(this);
-		gacha.CurrentLevelIngredients.Select(amount => (float)amount / (float)m_totalPlots)
+		gacha.CurrentLevelIngredients.Select(amount => (float)amount / m_totalPlots)
 			.Subscribe(normalizedAmount => CurrentLevelPlotsAmount_OfficeSlider.value = normalizedAmount)
 			.AddTo(this);
 	}

@@ -207,7 +207,7 @@ class GachaService {
 	public bool BuyUniquePiece()
 	{
 		UnlockPiece unique = RandomizePiece(0, true);
-		(game.UI.BackButton.gameObject.GetComponent<AndroidBackButton> () as AndroidBackButton).enabled = false;
+		game.UI.BackButton.gameObject.GetComponent<AndroidBackButton> ().enabled = false;
 		if(unique != null) {
 			UnlockedPieces.Value = unique;
 			return true;

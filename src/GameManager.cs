@@ -45,7 +45,7 @@ public class GameManager : MonoBehaviour
 		// The orthographic size grows as the screen gets narrower. The bounds vector has length
 		// √32 ≈ 5.66, and 0.95 × 5.66 ≈ 5.37. On a 1080×1920 portrait screen (aspect 0.5625) this
 		// gives ≈ 9.55.
-		Camera.main.orthographicSize = (0.5f + padding) * stdbounds.magnitude / ((float) Screen.width / (float) Screen.height);
+		Camera.main.orthographicSize = (0.5f + padding) * stdbounds.magnitude / ((float) Screen.width / Screen.height);
 
 		game.OnLoad();
 

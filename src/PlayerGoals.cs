@@ -33,23 +33,23 @@ public class PlayerGoals : IInitializable {
       Items = new List<PlayerGoalItem>();
 
       Items.Add(new PlayerGoalItem(loc, GoalType.unlock, null, "Carrots"));
-      Items.Add(new PlayerGoalItem(loc, GoalType.collectCoins, (BigDouble) 20, null));
-      Items.Add(new PlayerGoalItem(loc, GoalType.plantCarrots, (BigDouble) 5, "Carrots"));
+      Items.Add(new PlayerGoalItem(loc, GoalType.collectCoins, 20, null));
+      Items.Add(new PlayerGoalItem(loc, GoalType.plantCarrots, 5, "Carrots"));
 
       Items.Add(new PlayerGoalItem(loc, GoalType.unlock, null, "Cows"));
-      Items.Add(new PlayerGoalItem(loc, GoalType.collectCoins2, (BigDouble) 1000, null));
+      Items.Add(new PlayerGoalItem(loc, GoalType.collectCoins2, 1000, null));
 
       Items.Add(new PlayerGoalItem(loc, GoalType.automateCarrots, null, "Carrots"));
       
       Items.Add(new PlayerGoalItem(loc, GoalType.cloudOpened, null, null));
       
-      Items.Add(new PlayerGoalItem(loc, GoalType.collectCoins2, (BigDouble) 100000, null));
+      Items.Add(new PlayerGoalItem(loc, GoalType.collectCoins2, 100000, null));
 
       Items.Add(new PlayerGoalItem(loc, GoalType.sunOpened, null, null));
 
-      Items.Add(new PlayerGoalItem(loc, GoalType.collectCoins2, (BigDouble) 21000000, null));
+      Items.Add(new PlayerGoalItem(loc, GoalType.collectCoins2, 21000000, null));
 
-      Items.Add(new PlayerGoalItem(loc, GoalType.harvest, (BigDouble) 6, null));
+      Items.Add(new PlayerGoalItem(loc, GoalType.harvest, 6, null));
    }
    public void Initialize() {
       BindSubscribers();
@@ -84,7 +84,7 @@ public class PlayerGoals : IInitializable {
          )
          .AddTo(root);
 
-      GoalObs(2, goal => getCarrotPlotManager().State.ProductionAmount.Where(amount => (BigDouble) amount >= goal.requirement))
+      GoalObs(2, goal => getCarrotPlotManager().State.ProductionAmount.Where(amount => amount >= goal.requirement))
          .Subscribe(_ => 
             GoalCompleted()
          )
@@ -134,9 +134,8 @@ public class PlayerGoals : IInitializable {
             .AddTo(root);
 
         // Passing true makes ObserveCountChanged emit the current count at once, so plots already
-        // unlocked count toward the requirement of 6. The count goes through long to reach
-        // BigDouble.
-        GoalObs(10, goal => game.UnlockedPlots.ObserveCountChanged(true).Where(count => (BigDouble) (long) count >= goal.requirement))
+        // unlocked count toward the requirement of 6.
+        GoalObs(10, goal => game.UnlockedPlots.ObserveCountChanged(true).Where(count => count >= goal.requirement))
             .Subscribe(_ => 
                GoalCompleted()
             )

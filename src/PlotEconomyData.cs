@@ -74,10 +74,10 @@ public class PlotEconomyData {
         var plotMilestones = milestones[ingredient[0]];
         return new PlotEconomyData(
             ingredient.asString(0, _ => "1"),
-            ingredient.asBigDouble(1, _ => (BigDouble) 1L),
-            ingredient.asBigDouble(2, _ => (BigDouble) 1L),
+            ingredient.asBigDouble(1, _ => 1L),
+            ingredient.asBigDouble(2, _ => 1L),
             ingredient.asFloat(3, _ => 1f),
-            ingredient.asBigDouble(4, _ => (BigDouble) 1L),
+            ingredient.asBigDouble(4, _ => 1L),
             ingredient.asFloat(5, _ => 1f),
             plotMilestones
         );

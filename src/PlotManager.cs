@@ -70,7 +70,7 @@ public class PlotManager : UIBehaviour {
 	public ReactiveProperty<Color> LockedColor;
 
 	private Big.BigDouble toStackPrice(float prodAmount) {
-		return Data.Economy.IngredientInitialPrice*Big.BigDouble.Pow((Big.BigDouble)(double)Data.Economy.IngredientPriceMultiplier, (double)(prodAmount-1f));
+		return Data.Economy.IngredientInitialPrice*Big.BigDouble.Pow((Big.BigDouble)Data.Economy.IngredientPriceMultiplier, prodAmount-1f);
 	}
 
 	public void SetupFarm(PlotData data, PlotState state) {
@@ -308,12 +308,12 @@ public class PlotManager : UIBehaviour {
 		accumulatedProfit = State.AccumulatedCrop
 			.Select(p => profit(p))
 			.CombineLatest(game.SunEventOn, (profits, sunOn) => {
-				return profits * (Big.BigDouble)(double)game.SunBonusMultiplier();
+				return profits * (Big.BigDouble)game.SunBonusMultiplier();
 			}).ToReactiveProperty();
 
 		StackPrice = State.ProductionAmount
 			.Select(amount => toStackPrice(amount))
-			.CombineLatest(State.PriceMultiplier, (stackPrice, multiplier) => (stackPrice*(Big.BigDouble)(double)multiplier).RoundSmall()).ToReactiveProperty();
+			.CombineLatest(State.PriceMultiplier, (stackPrice, multiplier) => (stackPrice*(Big.BigDouble)multiplier).RoundSmall()).ToReactiveProperty();
 
 		IngredientReadyTime = game.CurrentCashUpgrades.currentCutTimeMultiplier.CombineLatest(State.ProductionAmount.Select(prodAmount =>  {
 			return Data.Economy.MilestonedProductionTime(prodAmount);
@@ -558,14 +558,14 @@ public class PlotManager : UIBehaviour {
 	public Big.BigDouble profit(float crops) {
 		return
 			(game.PrestigeMultiplier(game.Player.PrestigePoints.Value) *Data.Economy.IngredientInitialProfit
-			* (Big.BigDouble)(double)crops
-			* (Big.BigDouble)(double)Data.Economy.CurrentMilestoneProfitMultiplier(State.ProductionAmount.Value)
-			* (Big.BigDouble)(double)CurrentPlotUpgradeProfitMultiplier.Value
-			* (Big.BigDouble)(double)State.SeedUpgradeProfitMultiplier.Value
-			* (Big.BigDouble)(double)CurrentFriendFarmerUpgrades.currentProfitBonusMultiplier.Value
-			* (Big.BigDouble)(double)game.CurrentCashUpgrades.currentProfitMultiplier.Value
-			* (Big.BigDouble)(double)game.CurrentSeedUpgrades.currentProfitMultiplier.Value
-			* (Big.BigDouble)(long)game.Player.gemBonusMultiplier.Value
+			* (Big.BigDouble)crops
+			* (Big.BigDouble)Data.Economy.CurrentMilestoneProfitMultiplier(State.ProductionAmount.Value)
+			* (Big.BigDouble)CurrentPlotUpgradeProfitMultiplier.Value
+			* (Big.BigDouble)State.SeedUpgradeProfitMultiplier.Value
+			* (Big.BigDouble)CurrentFriendFarmerUpgrades.currentProfitBonusMultiplier.Value
+			* (Big.BigDouble)game.CurrentCashUpgrades.currentProfitMultiplier.Value
+			* (Big.BigDouble)game.CurrentSeedUpgrades.currentProfitMultiplier.Value
+			* (Big.BigDouble)game.Player.gemBonusMultiplier.Value
 			* (Big.BigDouble)(1 + gacha.BonusPercentage(m_cardData)/100.0)).RoundSmall();
 	}
 

@@ -115,19 +115,19 @@ public class SaveLoad
 	public JSONObject PlayerToJSON (PlayerData Player)
 	{
 		JSONObject j = new JSONObject (JSONObject.Type.OBJECT);
-		j.AddField("PlayerId", (string)Player.playerId);
+		j.AddField("PlayerId", Player.playerId);
 		j.AddField("DataVersion", (long)3);
 
 		if (Player.Language != null)
 			j.AddField("Language", Player.Language);
 
-		j.AddField("LastSaved", ((long)Player.LastSaved).ToString());
+		j.AddField("LastSaved", Player.LastSaved.ToString());
 		j.AddField("LastSavedBy", Player.LastSavedBy);
-		j.AddField("LastHarvestTime", ((long)Player.LastHarvestTime).ToString());
-		j.AddField("LastSessionStart", ((long)Player.LastSessionStart).ToString());
-		j.AddField("MinutesSinceHarvest", ((long)Player.MinutesSinceHarvest).ToString());
-		j.AddField("MinutesInGame", ((long)Player.MinutesInGame).ToString());
-		j.AddField("InstallTime", ((long)Player.InstallTime).ToString());
+		j.AddField("LastHarvestTime", Player.LastHarvestTime.ToString());
+		j.AddField("LastSessionStart", Player.LastSessionStart.ToString());
+		j.AddField("MinutesSinceHarvest", Player.MinutesSinceHarvest.ToString());
+		j.AddField("MinutesInGame", Player.MinutesInGame.ToString());
+		j.AddField("InstallTime", Player.InstallTime.ToString());
 		j.AddField("CoinGachaPrice", Player.CoinGachaPrice.Value.ToString());
 		j.AddField("UnopenedNormalGachaBoxes", Player.UnopenedNormalGachaBoxes.Value.ToString());
 		j.AddField("gemBonusMultiplier", Player.gemBonusMultiplier.Value.ToString());
@@ -137,7 +137,7 @@ public class SaveLoad
 		j.AddField("PrestigePoints", Player.PrestigePoints.Value.ToString());
 		j.AddField("CumulativePrestigePoints", Player.CumulativePrestigePoints.ToString());
 		j.AddField("Money", Player.Money.Value.ToString());
-		j.AddField("SessionEarnings", ((BigDouble)Player.SessionEarnings).ToString());
+		j.AddField("SessionEarnings", Player.SessionEarnings.ToString());
 		j.AddField("LifetimeEarnings", Player.LifetimeEarnings.ToString());
 		j.AddField("LTEDigits", Player.LTEDigits.Value.ToString());
 		j.AddField("Gems", Player.Gems.Value.ToString());
