@@ -44,8 +44,7 @@ public abstract class AbstractDependencyInstaller : MonoInstaller
 	
 	protected GameSettings getOrCreateGameSettings ()
 	{
-		GameSettings settings = OverrideGameSettings ? this.settings : new GameSettings();
-		return customizedSettings( settings, cache);
+		return customizedSettings( OverrideGameSettings ? this.settings : new GameSettings(), cache);
 	}
 	
 	protected void bindAudio ()

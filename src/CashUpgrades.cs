@@ -44,10 +44,9 @@ public class CashUpgrades
 	public static List<UpgradeItem> parseGlobal() 
 	{	
 		IEnumerable<string[]> itemLines = TSVParser.parser.parseResource("cash_upgrades").Skip(2);
-		List<UpgradeItem> upgrades = itemLines.Select( line => new UpgradeItem(
+		return itemLines.Select( line => new UpgradeItem(
 				"player__"+line[0], 
 				Big.BigDouble.Parse(line[1]), 
 				Booster.parseBooster( line[2], BoosterCurrency.currencyCash))).ToList();
-		return upgrades;
 	}
 }

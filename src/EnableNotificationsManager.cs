@@ -74,8 +74,7 @@ public class EnableNotificationsManager : MonoBehaviour
 
     bool HarvestNumberGoodForAskingForNotifications()
     {
-        bool res = (game.Player.HarvestsDone.Value - 2) % 5 == 0;
-        return res;
+        return (game.Player.HarvestsDone.Value - 2) % 5 == 0;
     }
 
     public void ShowEnableNotificationsPopUp()

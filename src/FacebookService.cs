@@ -440,11 +440,6 @@ public class FacebookService : IInitializable {
 		string title,
 		PlotManager pm)
 	{
-				
-		string cmsgParam = message;
-
-		string ctitleParam = title;
-
 		FriendSelectorExcludeIds = string.Empty;
 		// A plot with helpers "11" and "22" gives "11,22,", which Split turns into "11", "22" and
 		// an empty entry.
@@ -453,13 +448,13 @@ public class FacebookService : IInitializable {
 			FriendSelectorExcludeIds = FriendSelectorExcludeIds + id + ",";
 		}
 		FB.AppRequest(
-			message: cmsgParam,
+			message: message,
 			to: null,
 			filters: null,
 			excludeIds: (string.IsNullOrEmpty(FriendSelectorExcludeIds)) ? null : FriendSelectorExcludeIds.Split(','),
 			maxRecipients: 0,
 			objectId: null,
-			title: ctitleParam,
+			title: title,
 			callback: (IAppRequestResult result) => {appRequestCallback(result, pm);});
 	}
 
@@ -469,27 +464,21 @@ public class FacebookService : IInitializable {
 		string message,
 		string title)
 	{
-
-		string ctoParam = to;
-
-		string cmsgParam = message;
-
-		string ctitleParam = title;
 		// Only the empty string is rejected; "1,2" sends the request to two recipients.
-		if (ctoParam == string.Empty)
+		if (to == string.Empty)
 		{
 			throw new ArgumentException("\"To Comma Ids\" must be specificed", "to");
 		}
 
 
 		FB.AppRequest(
-			message: cmsgParam,
-			to: ctoParam.Split(','),
+			message: message,
+			to: to.Split(','),
 			filters: null,
 			excludeIds: null,
 			maxRecipients: null,
 			objectId: string.Empty,
-			title: ctitleParam,
+			title: title,
 			callback: Callback);
 	}
 

@@ -95,8 +95,7 @@ public class FrequencyCaps {
 
     IEnumerable<AdPlacement> watchedAdsToday() {
         var startOfToday = UnbiasedTime.Instance.Now().Date.Ticks;
-        var adsWatchedToday = playerData.AdsWatched.Where(h => h.time >= startOfToday).Select(h => h.placement);
-        return adsWatchedToday;
+        return playerData.AdsWatched.Where(h => h.time >= startOfToday).Select(h => h.placement);
     }
 
     public IObservable<bool> placementEnabledByCapping(AdPlacement placement) {
@@ -133,8 +132,7 @@ public class FrequencyCaps {
 
         }).Switch().StartWith(true);
 
-        var result = amountWithinCurrentCaps.CombineLatest(currentCoolDown, (l, r) => l && r).DistinctUntilChanged();
-        return result;
+        return amountWithinCurrentCaps.CombineLatest(currentCoolDown, (l, r) => l && r).DistinctUntilChanged();
     }
 
     public FrequencyCap CurrentCap(long minutesPlayed, AdPlacement placement) {

@@ -239,7 +239,7 @@ class GachaService {
 			return RandomizePiece(triedTimes + 1);
 		}
 
-		var piece = new UnlockPiece() {
+		return new UnlockPiece() {
 			IngredientName = plotName,
 			PreviousLevel = card.CardLevels.Value,
 			PreviousPlatinumLevel = card.PlatinumLevels.Value,
@@ -247,7 +247,6 @@ class GachaService {
 			Position = pieceRandomNum,
 			FromSeasonalGift = false,
 		};
-		return piece;
 	}
 
 	public static int RandomNumber(int min, int max) {

@@ -174,8 +174,7 @@ public class GameService : IInitializable {
     }
 
     List<UpgradeItem> currentUpgrades (List<UpgradeItem> items) {
-        var r = items.Where (itm => itm.isGlobal () || Plots.ContainsKey (itm.PlotName ()));
-        return r.ToList ();
+        return items.Where (itm => itm.isGlobal () || Plots.ContainsKey (itm.PlotName ())).ToList ();
     }
 
     public List<UpgradeItem> CashUpgradesForCurrentFarm () {
@@ -296,12 +295,11 @@ public class GameService : IInitializable {
     }
 
     public BigDouble calculateNewPrestigePoints (BigDouble currentGenerationEarnings) {
-        BigDouble truncated = currentGenerationEarnings;
         BigDouble denominator = m_prestigeDenominator;
         double root = settings.PrestigePointFormulaRoot;
         int intersect = settings.PrestigePointFormulaIntersect;
         BigDouble multiplier = new BigDouble (1337);
-        var raw = (multiplier * BigDouble.Pow (truncated / denominator, root));
+        var raw = (multiplier * BigDouble.Pow (currentGenerationEarnings / denominator, root));
         return raw.RoundSmall (200) + intersect;
     }
 

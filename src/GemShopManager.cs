@@ -68,9 +68,7 @@ public class GemShopManager : IInitializable
             );
         }).ToList();
 
-        var dictionary = items.ToDictionary(t => t.ProductID, t => t);
-
-        return dictionary;
+        return items.ToDictionary(t => t.ProductID, t => t);
     }
 
     //load the gem items

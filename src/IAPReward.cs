@@ -22,7 +22,6 @@ public class IAPReward
 
     public static IAPRewardType toRewardType(string raw)
     {
-        var rewardType = (IAPRewardType)Enum.Parse(typeof(IAPRewardType), raw);
-        return rewardType;
+        return (IAPRewardType)Enum.Parse(typeof(IAPRewardType), raw);
     }
 }

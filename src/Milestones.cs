@@ -112,8 +112,7 @@ public class Booster
         BoosterType bt = parts.asCustom<BoosterType>(0, s => toBoosterType(s), TSVExtracting.toError<BoosterType>(parts));
         float multiplier = parts.asFloat(1, TSVExtracting.toError<float>(parts));
 
-        var booster = new Booster(bt, multiplier, currency);
-        return booster;
+        return new Booster(bt, multiplier, currency);
     }
 
     public static BoosterCurrency toBoosterCurrency(string raw)

@@ -62,13 +62,12 @@ public class NotificationService : IInitializable
     private static List<LocalNotificationItem> parseLocalNotifications()
     {
         var preLines = TSVParser.parser.parseResource("localnotifications");
-        var items = preLines
+        return preLines
             .Skip(1)
             .Select(line => new LocalNotificationItem(
                 (MessageType)Enum.Parse(typeof(MessageType), line[0]),
                 line[1])
             ).ToList();
-        return items;
     }
 
     private List<int> parseTimings()

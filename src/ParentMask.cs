@@ -61,13 +61,7 @@ public class ParentMask: MonoBehaviour  {
       rect.width = Mathf.Min(textureW - rect.x, rect.width);
       rect.height = Mathf.Min(textureH - rect.y, rect.height);
 
-      var sliced = new Rect(
-         rect.x,
-         rect.y,
-         rect.width,
-         rect.height);
-      
       // The new sprite has a centred pivot and 128 pixels per unit.
-      return Sprite.Create(source.texture, sliced, new Vector2(0.5f, 0.5f), 128f);
+      return Sprite.Create(source.texture, rect, new Vector2(0.5f, 0.5f), 128f);
    }
 }

@@ -69,9 +69,7 @@ public class SeedUpgrades
 	public static List<UpgradeItem> parseGlobal (){
 		// The first two rows are headers; the columns are id, price and booster.
 		var lines = TSVParser.parser.parseResource ("seedUpgrades2").Skip(2);
-		var list = lines.Select (line => new UpgradeItem ("player_" + line[0], BigDouble.Parse(line[1]),
+		return lines.Select (line => new UpgradeItem ("player_" + line[0], BigDouble.Parse(line[1]),
 			Booster.parseBooster(line[2], BoosterCurrency.currencySeeds))).ToList();
-
-		return list;
 	}
 }

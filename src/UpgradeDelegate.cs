@@ -78,9 +78,7 @@ class UpgradeDelegate : IInitializable
 				UpgradeMgrsChange.SetValueAndForceNotify(true);
 			}).AddTo(root);
 
-        Dictionary<String, UpgradeItem> first = nextNotOwnedUpgrades();
-
-		foreach (var item in first) {
+		foreach (var item in nextNotOwnedUpgrades()) {
 			createListUpgradeItem(item.Value);
 		}
 	}

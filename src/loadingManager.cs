@@ -162,8 +162,7 @@ public class loadingManager : MonoBehaviour {
 		}
 	]
 }";
-	var offlineJSON = jsonFromNetwork;
-	return Observable.Return(offlineJSON);
+	return Observable.Return(jsonFromNetwork);
 	}
 
 	void cache(KeyValuePair<string, string> kv) {
