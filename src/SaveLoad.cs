@@ -116,7 +116,7 @@ public class SaveLoad
 	{
 		JSONObject j = new JSONObject (JSONObject.Type.OBJECT);
 		j.AddField("PlayerId", Player.playerId);
-		j.AddField("DataVersion", (long)3);
+		j.AddField("DataVersion", GameSettings.DATA_VERSION);
 
 		if (Player.Language != null)
 			j.AddField("Language", Player.Language);

@@ -104,7 +104,7 @@ public class loadingManager : MonoBehaviour {
 	IObservable<float> flushCacheIfOldSettings() {
 		return Observable.Create<float>(
 			obs => {
-				if (baseData.dataVersion < 3)
+				if (baseData.dataVersion < GameSettings.DATA_VERSION)
 					configCache.Empty();
 				obs.OnNext(15);
 				obs.OnCompleted();
