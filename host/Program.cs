@@ -9,8 +9,8 @@ public static class Program
     // dotnet run --project host [-- --data DIR]; commands on standard input, one a line.
     public static int Main(string[] args)
     {
-        int data = Array.IndexOf(args, "--data");
-        GameHost.Boot(data >= 0 && data + 1 < args.Length ? args[data + 1] : null);
+        int dataIndex = Array.IndexOf(args, "--data");
+        GameHost.Boot(dataIndex >= 0 && dataIndex + 1 < args.Length ? args[dataIndex + 1] : null);
         BlockingCollection<string> lines = new BlockingCollection<string>();
         new Thread(() =>
         {

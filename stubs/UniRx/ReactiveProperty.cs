@@ -8,7 +8,8 @@ namespace UniRx
 {
     // Replays its current value on subscribe; built from a source, it has nothing to replay until the source's first
     // value, and that first value is always sent. Later equal values (EqualityComparer<T>.Default) are not sent again.
-    // Not [Serializable] on purpose (see the inventory, B8).
+    // Not [Serializable] on purpose: the game keeps these as public fields of MonoBehaviours, whose field-initialized
+    // instances a serializer would replace.
     public class ReactiveProperty<T> : IObservable<T>, IDisposable
     {
         static readonly IEqualityComparer<T> comparer = EqualityComparer<T>.Default;

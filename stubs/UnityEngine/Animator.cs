@@ -11,7 +11,7 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        class Transition { public string from, to, message; public float delay; }
+        class Transition { public string trigger, to, message; public float delay; }
 
         List<Transition> transitions = new List<Transition>();
         string state = "";
@@ -23,7 +23,7 @@ namespace UnityEngine
         // frame's animation events, delay seconds later. Several transitions of one trigger all apply.
         public void AddTransition(string triggerOrState, string toState, string message = null, float delay = 0)
         {
-            transitions.Add(new Transition { from = triggerOrState, to = toState, message = message, delay = delay });
+            transitions.Add(new Transition { trigger = triggerOrState, to = toState, message = message, delay = delay });
         }
 
         public void SetTrigger(string name) { Follow(name, null); }
@@ -32,7 +32,7 @@ namespace UnityEngine
 
         void Follow(string name, string played)
         {
-            List<Transition> found = transitions.FindAll(x => x.from == name);
+            List<Transition> found = transitions.FindAll(x => x.trigger == name);
             if (found.Count == 0 && played != null) state = played;
             foreach (Transition t in found)
             {

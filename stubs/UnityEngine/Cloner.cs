@@ -14,16 +14,16 @@ namespace UnityEngine
             if (source == null) throw new System.ArgumentException("The Object you want to instantiate is null or not a GameObject/Component.");
 
             Dictionary<Object, Object> map = new Dictionary<Object, Object>(System.Collections.Generic.ReferenceEqualityComparer.Instance);
-            List<Component> pairs = new List<Component>();
-            GameObject root = CloneTree(source, parent, map, pairs);
+            List<Component> sourceComponents = new List<Component>();
+            GameObject root = CloneTree(source, parent, map, sourceComponents);
             root.objName = source.objName + "(Clone)";
-            foreach (Component src in pairs) CopyFields(src, (Component)map[src], map);
+            foreach (Component src in sourceComponents) CopyFields(src, (Component)map[src], map);
 
             if (!EngineHost.building) EngineHost.ActivationChanged(root, false);
             return comp != null ? map[comp] : root;
         }
 
-        static GameObject CloneTree(GameObject src, Transform parent, Dictionary<Object, Object> map, List<Component> pairs)
+        static GameObject CloneTree(GameObject src, Transform parent, Dictionary<Object, Object> map, List<Component> sourceComponents)
         {
             GameObject g = new GameObject(src.objName);
             g.activeSelfValue = src.activeSelfValue;
@@ -49,9 +49,9 @@ namespace UnityEngine
                 Behaviour b = c as Behaviour;
                 if (b != null) ((Behaviour)n).SetEnabledQuietly(b.enabled);
                 map[c] = n;
-                pairs.Add(c);
+                sourceComponents.Add(c);
             }
-            foreach (Transform child in st.children) CloneTree(child.go, t, map, pairs);
+            foreach (Transform child in st.children) CloneTree(child.go, t, map, sourceComponents);
             return g;
         }
 
